@@ -39,6 +39,15 @@ namespace WpfHairStudio
         public static string fontFace = "Times New Roman";
         public static double fontSize = 8;
 
+        /// <summary>
+        /// The PDFsharp package is its Core build, which finds Times New Roman and Arial in the
+        /// Windows fonts folder only when told to.
+        /// </summary>
+        static DocumentManager()
+        {
+            PdfSharp.Fonts.GlobalFontSettings.UseWindowsFontsUnderWindows = true;
+        }
+
 
         public DocumentManager(string PatientsName)
         {

@@ -37,6 +37,7 @@ namespace WpfHairStudio
 			
 			Side.loadTemplateImage(0, "Side", HairAreaManager.AreaData + "\\Icons\\SideTemplate.png");
 			Top.loadTemplateImage(1, "Top", HairAreaManager.AreaData + "\\Icons\\TopTemplate.png");
+			TopTemplated.Source = Top.imgTemplate.Source;
 			Bottom.loadTemplateImage(2, "Back", HairAreaManager.AreaData + "\\Icons\\BackTemplate.png");
 
 			this.zoomBorderSide.disableRightClick = true;

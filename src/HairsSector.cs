@@ -260,11 +260,11 @@ namespace WpfHairStudio
 
         public void RemoveHairsFromView()
         {
-            // timer is only assigned in the file-based constructor, so this throws for sectors
-            // built from an Area.
+            // timer is only assigned in the file-based constructor; sectors built from an Area
+            // have none to stop.
             ImageControl.Current.Dispatcher.Invoke((Action)(() =>
             {
-                timer.Stop();
+                timer?.Stop();
                 for (int i = 0; i < samples.Length; i++)
                 {
                     for (int j = 0; j < samples[i].Count; j++)
@@ -615,7 +615,7 @@ namespace WpfHairStudio
         public void Dispose()
         {
             RemoveHairsFromView();
-            timer.Stop();
+            timer?.Stop();
         }
     }
 }

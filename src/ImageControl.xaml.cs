@@ -700,11 +700,11 @@ namespace WpfHairStudio
                 }
 
                 if ((currentMarkedContour == null))
-                    currentMarkedContour = new WpfHairStudio.Contour(this.normalisedPoints, directionOfContour, Width, Height);
+                    currentMarkedContour = new WpfHairStudio.Contour(this.normalisedPoints, directionOfContour, cbSimulate.Width, cbSimulate.Height);
                 else
                 if (this.contourSelected != -1)
                     //Edit the current selected contour.
-                    HairAreaManager.HairStylesProfile[HairAreaManager.CurrentStyleIndex][ImageIndex][this.currentAreaSelected][contourSelected] =  new WpfHairStudio.Contour(normalisedPoints, directionOfContour, Width, Height);
+                    HairAreaManager.HairStylesProfile[HairAreaManager.CurrentStyleIndex][ImageIndex][this.currentAreaSelected][contourSelected] =  new WpfHairStudio.Contour(normalisedPoints, directionOfContour, cbSimulate.Width, cbSimulate.Height);
 
                 if ((contourSelected == -1) && (currentAreaSelected == -1))
                 {

@@ -107,7 +107,7 @@ namespace WpfHairStudio
 
             // The fingerprint for an empty scheme goes into the body, and the per-scheme values go
             // out as attachments.
-            message += "\n\n" + FingerPrint.Value("") + "\n";
+            message += "\n\n" + FingerPrint.Value("")[0] + "\n";
             message += "Registered for machine: " + Environment.MachineName;
 
             message += "\n\n\nPlease save the key (sent as an attachment) onto your pc. This key is only valid for the PC from which the above request was made.\n";

@@ -194,8 +194,8 @@ namespace WpfHairStudio
                         Ellipse fordirecMarker = new Ellipse();
                         // Direction is scaled by the view size, e.g. X 0.25 on a width of 400 puts
                         // the marker's left edge at 100.
-                        Canvas.SetLeft(fordirecMarker, HairAreaManager.regions[picNo][i][j].Direction.X * HairAreaManager.ctrl[picNo].Width);
-                        Canvas.SetTop(fordirecMarker, HairAreaManager.regions[picNo][i][j].Direction.Y * HairAreaManager.ctrl[picNo].Height);
+                        Canvas.SetLeft(fordirecMarker, HairAreaManager.regions[picNo][i][j].Direction.X * HairAreaManager.ctrl[picNo].RenderSize.Width);
+                        Canvas.SetTop(fordirecMarker, HairAreaManager.regions[picNo][i][j].Direction.Y * HairAreaManager.ctrl[picNo].RenderSize.Height);
                         fordirecMarker.Width = 5;
                         fordirecMarker.Height = 5;
                         fordirecMarker.Fill = Brushes.Red;
