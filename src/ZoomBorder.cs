@@ -75,7 +75,7 @@ namespace WpfHairStudio
         /// <summary>
         /// Puts the child back to no zoom and no move.
         /// </summary>
-        public void Reset()
+        private void Reset()
         {
             if (child == null) return;
             ScaleTransform st = GetScaleTransform();
