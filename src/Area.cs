@@ -47,6 +47,9 @@ namespace WpfHairStudio
             }
         }
 
+        /// <summary>
+        /// Writes this area, its contours and their hairs to filename.
+        /// </summary>
         public void SaveCompleteToBinaryFormat(string filename)
         {
             ImageControl.WriteToBinaryFile<Area>(filename, this, false);
