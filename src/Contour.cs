@@ -120,7 +120,7 @@ namespace WpfHairStudio
                 Point tip = root + unit * length;
                 double L = (tip - root).Length;
                 Hair hair = new Hair();
-                hair.SetPosition(root, new Point(0.25 * L, sign * bend * L), new Point(0.75 * L, sign * bend * L), tip, d);
+                hair.SetPosition(root, new Point(0.25 * L, sign * bend * L), new Point(0.75 * L, sign * bend * L), tip, new Vector(d.X * width, d.Y * height));
                 grown.Add(hair);
             }
             hairs = grown;

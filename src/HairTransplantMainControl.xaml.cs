@@ -569,14 +569,15 @@ namespace WpfHairStudio
 				MessageBox.Show("Please enter patients name on the top left of GUI");
 				return;
 			}
-			// With no document yet, the report is generated and then printed on the same task.
-			// Otherwise the last generated report is printed as it stands.
+			// With no document yet, the report is generated on a task and then printed on the UI
+			// thread, which the print dialog needs. Otherwise the last generated report is printed
+			// as it stands.
 			if(document== null)
 				new Task(() =>
 				{
 					
 					generateDoc();
-					document.PrintFile(document.PatientsDirectoryHairSTudio, currentReportName);
+					this.Dispatcher.Invoke(() => document.PrintFile(document.PatientsDirectoryHairSTudio, currentReportName));
 				}).Start();
 			else
 				document.PrintFile(document.PatientsDirectoryHairSTudio, currentReportName);

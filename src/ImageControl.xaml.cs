@@ -997,6 +997,7 @@ namespace WpfHairStudio
                     currentMarkedContour.generateHairs(len, sign);
                     this.Dispatcher.Invoke(() => tbStatus.Text = "Rendering hairs...");
                     HairAreaManager.hmanager.hairsSectors[HairAreaManager.CurrentStyleIndex][ImageIndex][carea].RegenerateContourHairs(HairAreaManager.HairStylesProfile[HairAreaManager.CurrentStyleIndex][ImageIndex][carea], w, h, true);
+                    HairAreaManager.hmanager.ChangeHairColor(cselected);
 
                     this.Dispatcher.Invoke(() => tbStatus.Text = "Generation completed");
                 }
