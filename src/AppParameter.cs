@@ -150,7 +150,9 @@ namespace WpfHairStudio
             {
                 if (UpdateControl)
                 {
-                    if (PossibleValues != null && PossibleValues.Count > 0)
+                    // A range holds Min and Max in PossibleValues but is edited through the text
+                    // box.
+                    if (!isRange && PossibleValues != null && PossibleValues.Count > 0)
                     {
                         if (cbSelection != null)
                             cbSelection.SelectedIndex = PossibleValues.IndexOf(value);

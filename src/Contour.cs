@@ -119,8 +119,9 @@ namespace WpfHairStudio
                 if (unit.Length > 0) unit.Normalize();
                 Point tip = root + unit * length;
                 double L = (tip - root).Length;
+                Vector side = new Vector(-unit.Y, unit.X) * (sign * bend * L);
                 Hair hair = new Hair();
-                hair.SetPosition(root, new Point(0.25 * L, sign * bend * L), new Point(0.75 * L, sign * bend * L), tip, new Vector(d.X * width, d.Y * height));
+                hair.SetPosition(root, root + unit * 0.25 * L + side, root + unit * 0.75 * L + side, tip, new Vector(d.X * width, d.Y * height));
                 grown.Add(hair);
             }
             hairs = grown;

@@ -127,17 +127,19 @@ namespace WpfHairStudio
         }
 
         /// <summary>
-        /// Rebuilds the output document first, so each save reflects the current parameters. Close,
-        /// Dispose and Process.Start still run when Save fails, so the confirmation and the open
-        /// attempt happen even for a file that was not written.
+        /// Rebuilds the output document first, so each save reflects the current parameters. Close
+        /// and Dispose still run when Save fails; the confirmation and the open attempt do not, and
+        /// false is returned.
         /// </summary>
-        public void SavePdf(string path)
+        public bool SavePdf(string path)
         {
             FinaliseDocument();
+            bool saved = false;
             try
             {
 
                 Pdf.Save(path);
+                saved = true;
             }
             catch (Exception ex)
             {
@@ -146,6 +148,8 @@ namespace WpfHairStudio
             }
             Pdf.Close();
             Pdf.Dispose();
+            if (!saved)
+                return false;
 
             MessageBox.Show("Report saved at path " + path, "Report Saved", MessageBoxButton.OK,
                             MessageBoxImage.Information);
@@ -153,19 +157,20 @@ namespace WpfHairStudio
 
             // Opens the PDF in the default viewer through shell execution.
             Process.Start(path);
-
+            return true;
         }
 
         /// <summary>
         /// Saves to "&lt;folder&gt;\&lt;name&gt;.pdf", then sends the raw PDF bytes as a spooler
         /// job. The file is saved and opened even when printing is cancelled or the printer check
-        /// fails.
+        /// fails; nothing is printed when the save fails.
         /// </summary>
         public void PrintFile(string PatientDirectory, string printReportName)
         {
             string tempR = PatientDirectory + "\\" + printReportName + ".pdf";
 
-            this.SavePdf(tempR);
+            if (!this.SavePdf(tempR))
+                return;
 
 
             var data = File.ReadAllBytes(tempR);
@@ -543,18 +548,18 @@ namespace WpfHairStudio
                 if (File.Exists(Data.paramsString["Value"].DefaultValue))
                 {
 
-                    var image = XImage.FromFile(Data.paramsString["Value"].DefaultValue);
-                    gfx.DrawImage(image, Data.paramsInteger["X"].Value, Data.paramsInteger["Y"].Value,
-                                    Data.paramsInteger["W"].Value, Data.paramsInteger["H"].Value);
+                    using (var image = XImage.FromFile(Data.paramsString["Value"].DefaultValue))
+                        gfx.DrawImage(image, Data.paramsInteger["X"].Value, Data.paramsInteger["Y"].Value,
+                                        Data.paramsInteger["W"].Value, Data.paramsInteger["H"].Value);
 
                 }
                 else
                 {
                     if (File.Exists(Data.paramsString["Value"].Value))
                     {
-                        var image = XImage.FromFile(Data.paramsString["Value"].Value);
-                        gfx.DrawImage(image, Data.paramsInteger["X"].Value, Data.paramsInteger["Y"].Value,
-                                       Data.paramsInteger["W"].Value, Data.paramsInteger["H"].Value);
+                        using (var image = XImage.FromFile(Data.paramsString["Value"].Value))
+                            gfx.DrawImage(image, Data.paramsInteger["X"].Value, Data.paramsInteger["Y"].Value,
+                                           Data.paramsInteger["W"].Value, Data.paramsInteger["H"].Value);
                     }
                     else
                         MessageBox.Show("Missed out an image printing on pdf for parameter " + Name);

@@ -65,7 +65,7 @@ namespace WpfHairStudio
             rotationMatrix = new RotateTransform(-directionAngle);
             for (int i = 0; i < 3; i++)
             {
-                hairpointsDel[i] = hairPoints[i + 1];
+                hairpointsDel[i] = rotationMatrix.Transform((Point)(hairPoints[i + 1] - hairPoints[0]));
             }
             
             // Example: root (10,10) and tip (13,14) give an end point of (5,0), because the
@@ -118,9 +118,9 @@ namespace WpfHairStudio
                             if (picNo == 1) yerr = 0;
                             if (picNo == 2) yerr = 0;
                             // v and yerr are computed but never read; the control points are
-                            // copied from hairPoints as they are.
+                            // taken from hairPoints relative to the root, as in updatePoints.
                             Vector v = new Vector((hairlength * p1[i]), yerr * hairlength);
-                            hairpointsDel[i] =hairPoints[i + 1];
+                            hairpointsDel[i] = rotationMatrix.Transform((Point)(hairPoints[i + 1] - hairPoints[0]));
                         }
                         hairpointsDel[2] = new Point(hairlength, 0);
                     }
@@ -160,13 +160,12 @@ namespace WpfHairStudio
         }
 
         /// <summary>
-        /// updatePoints reads GeneralDirection to compute the angle, so the angle comes from the
-        /// direction held before this call, not from the argument.
+        /// GeneralDirection is set first, because updatePoints reads it to compute the angle.
         /// </summary>
         public void SetPosition(Point p1, Point P1, Point P2, Point p3,Vector GeneralDirection)
         {
-            updatePoints(p1,P1,P2,p3);
             this.GeneralDirection = GeneralDirection;
+            updatePoints(p1,P1,P2,p3);
         }
 
         /// <summary>

@@ -442,8 +442,8 @@ namespace WpfHairStudio
             }
 
             /// <summary>
-            /// Setting cd works back to fd by dividing by 0.5, then sets od to half of fd. Example:
-            /// cd = 500 gives fd = 1000 and od = 500.
+            /// Setting cd works back to fd by dividing by 0.5, then sets od to three quarters of fd.
+            /// Example: cd = 500 gives fd = 1000 and od = 750.
             /// </summary>
             public int CD
             {
@@ -455,7 +455,7 @@ namespace WpfHairStudio
                 {
                     cd = value;
                     fd = (int)(cd / 0.5);
-                    od = (int)(0.5 * fd);
+                    od = (int)(0.75 * fd);
                     Needed = 0;
                     NotifyPropertyChanged("CD");
                 }
@@ -1625,7 +1625,7 @@ namespace WpfHairStudio
         /// </summary>
         public void ChangeHairLengthBy(int ixx,double value)
         {
-            HairTransplantMainControl.Current.progress.ShowScreen(true);
+            if (hairsSectors != null) HairTransplantMainControl.Current.progress.ShowScreen(true);
             HairTransplantMainControl.Current.progress.setStatus("[Info :] Changing hair length by " + value.ToString("#.00") + " units");
             if (hairsSectors != null)
             {
@@ -1700,9 +1700,9 @@ namespace WpfHairStudio
             {
                 if (!isColorChangeRunning)
                 {
+                    isColorChangeRunning = true;
                     var tempTask = new Task(new Action(() =>
                     {
-                        isColorChangeRunning = true;
 
                         for (int k = 0; k < HairStylesProfile.Count; k++)
                         {

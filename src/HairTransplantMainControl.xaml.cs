@@ -185,10 +185,11 @@ namespace WpfHairStudio
 					count += Int32.Parse(FUHairSliders[i].tbValue.Text);
 				tbCounter.Text = count + "";
 				// Tells the ValueChanged raised by the next line to show the new total without
-				// pushing it back out to the area sliders. sSlider_ValueChanged resets the flag to
-				// true.
+				// pushing it back out to the area sliders. The flag is set back to true after, since
+				// an unchanged value raises no event.
 				changeValues = false;
 				sSlider.Value = count;
+				changeValues = true;
 			}
 		}
 		
@@ -293,7 +294,7 @@ namespace WpfHairStudio
 			// Steps are finer below 0.5. For example, 0.5 goes to 0.35 and then 0.30. The status
 			// text "#.00" shows 0.35 as ".35".
 			if (currentHairThickness < 0.5)
-				currentHairThickness -= 0.05;
+				currentHairThickness = Math.Max(0.05, currentHairThickness - 0.05);
 			else
 				currentHairThickness -= 0.15;
 			Current.progress.setStatus("[Info :] Changing hair thickness to "+ currentHairThickness.ToString("#.00")+" units");
@@ -467,7 +468,10 @@ namespace WpfHairStudio
 				string[] Originals = new string[cntrl.Length];
 				string[] processed = new string[cntrl.Length];
 				string HairMapImg="";
-				document = new DocumentManager(patientsName);
+				// Built in a local and kept in the field only once saved, so Print never takes a
+				// report that is still being made or that failed.
+				this.document = null;
+				DocumentManager document = new DocumentManager(patientsName);
 				// Colons are replaced with spaces because Windows file names cannot contain them.
 				// The leading space separates the time from the rest of the name.
 				string timeNow = " "+DateTime.Now.ToLongTimeString().Replace(':', ' ');
@@ -498,7 +502,7 @@ namespace WpfHairStudio
 						}
 						catch (Exception ee)
 						{
-
+							MessageBox.Show(ee.Message);
 						}
 					}));
 				}
@@ -534,7 +538,8 @@ namespace WpfHairStudio
 						TotalFU
 					);
 				currentReportName = "Report with "+HairAreaManager.styleNames[HairAreaManager.CurrentStyleIndex] + " " + timeNow + ".pdf";
-				document.SavePdf(document.PatientsDirectoryHairSTudio + "\\" + currentReportName);
+				if (document.SavePdf(document.PatientsDirectoryHairSTudio + "\\" + currentReportName))
+					this.document = document;
 			}
 			catch (Exception ee)
 			{

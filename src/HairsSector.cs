@@ -47,7 +47,7 @@ namespace WpfHairStudio
         private System.Windows.Media.PathGeometry[] UIElement;
         private bool[] SamplesVisible;
         private List<int> randomIndexes;
-        private List<Hair> AllHairsArranged;
+        private List<Hair> AllHairsArranged = new List<Hair>();
         private int prevHairCount=0;
 
         /// <summary>
@@ -224,19 +224,20 @@ namespace WpfHairStudio
                         break;
                     }
             }
-            // Shuffles the reveal order by 1001 random swaps on a background task. This runs at
-            // the same time as the UI work below and uses the shared, non-thread-safe Random.
+            // Shuffles the reveal order by 1001 random swaps, finished before the UI work below
+            // and the count changes. The shared Random is locked, as sectors are built in parallel.
             if (AllHairsArranged.Count>0)
                 new Task(() => {
-                    for (int r = 0; r <= 1000; r++)
-                    {
-                        int ind1 = HairsSector.r.Next(AllHairsArranged.Count);
-                        int ind2 = HairsSector.r.Next(AllHairsArranged.Count);
-                        Hair h = AllHairsArranged[ind1];
-                        AllHairsArranged[ind1] = AllHairsArranged[ind2];
-                        AllHairsArranged[ind2] = h;
-                    }
-                }).Start();
+                    lock (HairsSector.r)
+                        for (int r = 0; r <= 1000; r++)
+                        {
+                            int ind1 = HairsSector.r.Next(AllHairsArranged.Count);
+                            int ind2 = HairsSector.r.Next(AllHairsArranged.Count);
+                            Hair h = AllHairsArranged[ind1];
+                            AllHairsArranged[ind1] = AllHairsArranged[ind2];
+                            AllHairsArranged[ind2] = h;
+                        }
+                }).RunSynchronously();
 
             ImageControl.Current.Dispatcher.BeginInvoke((Action)(() =>
             {
@@ -245,7 +246,8 @@ namespace WpfHairStudio
                     for (int j = 0; j < samples[i].Count; j++)
                     {
                         // A random Z order stops any bucket from always being drawn on top.
-                        System.Windows.Controls.Panel.SetZIndex(samples[i][j].pathFigure, 10 + HairsSector.r.Next(NoDivisions));
+                        lock (HairsSector.r)
+                            System.Windows.Controls.Panel.SetZIndex(samples[i][j].pathFigure, 10 + HairsSector.r.Next(NoDivisions));
                         if (!MakeHairVisibleFromStart)
                             samples[i][j].pathFigure.Visibility = System.Windows.Visibility.Hidden;
                         lock (HairAreaManager.ctrl[picNo].cbSimulate.Children)

@@ -117,6 +117,12 @@ namespace WpfHairStudio
         public List<Contour> areaContours = new List<Contour>();
 
         /// <summary>
+        /// The contours added with no area selected; areaContours points back at it when the mouse
+        /// is over no area.
+        /// </summary>
+        private List<Contour> newAreaContours;
+
+        /// <summary>
         /// Holds all the current shown up contour as the region.
         /// </summary>
         public List<Area> regions = new List<Area>();
@@ -130,6 +136,7 @@ namespace WpfHairStudio
             selectedPoints = new List<System.Windows.Point>();
             normalisedPoints = new List<System.Windows.Point>();
             Current = this;
+            newAreaContours = areaContours;
             UserControl_SizeChanged(null, null);
             populateScaling();
         }
@@ -144,7 +151,7 @@ namespace WpfHairStudio
         public static BitmapImage LoadFromFile(object sender, RoutedEventArgs e, out string filename)
         {
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
-            dlg.Filter = "Image files (*.png;*.jpeg;*.jpg;*.bmp)|*.png;*.jpeg;*.jpg;*.bmp|All files (*.*)|*.jpeg";
+            dlg.Filter = "Image files (*.png;*.jpeg;*.jpg;*.bmp)|*.png;*.jpeg;*.jpg;*.bmp|All files (*.*)|*.*";
 
             if (dlg.ShowDialog() == true)
             {
@@ -264,7 +271,7 @@ namespace WpfHairStudio
         private void bcreateArea_Click(object sender, RoutedEventArgs e)
         {
             SaveFileDialog dlg = new SaveFileDialog();
-            dlg.Filter = "*.*|Marked Hair Area List";
+            dlg.Filter = "Marked Hair Area List|*.*";
             dlg.InitialDirectory = HairAreaManager.AreaData + "\\AreaData";
             if (dlg.ShowDialog() == true)
             {
@@ -333,7 +340,7 @@ namespace WpfHairStudio
                 if (ImageIndex == 2)
                     HairTransplantMainControl.Current.zoomBorderBack.disableTemporarily = true;
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         /// <summary>
@@ -458,12 +465,13 @@ namespace WpfHairStudio
                 pt.Y = Map(pt.Y, 0.0, cbSimulate.Height, 0.0, 1);
 
                 if (!isTaskRunningAreaDetection && !cbMarkPolygon.IsChecked && !cbMarkPolygonStyle.IsChecked)
+                {
+                    isTaskRunningAreaDetection = true;
                     // Task Create HairArea Row
                     Task.Factory.StartNew(() =>
                     {
-                        isTaskRunningAreaDetection = true;
                         currentAreaSelected = -1;
-                        areaContours = null;
+                        areaContours = newAreaContours;
                         contourSelected = -1;
                         currentMarkedContour = null;
                         try
@@ -508,6 +516,7 @@ namespace WpfHairStudio
                             this.Dispatcher.Invoke(() => tbStatus.Text = "Please select area");
                         isTaskRunningAreaDetection = false;
                     });
+                }
             }
 
            
@@ -662,7 +671,7 @@ namespace WpfHairStudio
                 imgInput.Opacity = 0.25;
               
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { MessageBox.Show(ex.Message); }
         }
 
         /// <summary>
@@ -797,7 +806,7 @@ namespace WpfHairStudio
                     System.Windows.MessageBox.Show("Nothing to save");
                 cbMarkPolygon.IsChecked = false;
                 this.cbMarkPolygonStyle.IsChecked = false;
-                this.areaContours.Clear();
+                this.areaContours = newAreaContours = new List<Contour>();
                 this.currentMarkedContour = null;
 
             }
@@ -977,7 +986,12 @@ namespace WpfHairStudio
                 return;
             }
             string res = tbResolution.Text;
-            double len = double.Parse(tbhairLength.Text);
+            double len;
+            if (!double.TryParse(tbhairLength.Text, out len))
+            {
+                MessageBox.Show("Please enter hair length as a decimal value");
+                return;
+            }
             int FD = HairAreaManager.hmanager.rows[currentAreaSelected].FD;
             double w = cbSimulate.Width;
             double h = cbSimulate.Height;
@@ -1001,7 +1015,7 @@ namespace WpfHairStudio
 
                     this.Dispatcher.Invoke(() => tbStatus.Text = "Generation completed");
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { this.Dispatcher.Invoke(() => tbStatus.Text = "Generation failed: " + ex.Message); }
 
             });
         }
@@ -1085,7 +1099,7 @@ namespace WpfHairStudio
             this.currentAreaSelected = this.cbAreaNoManual.SelectedIndex;
             currentMarkedContour = null;
             List<string> contoursNo = new List<string>();
-            for (int i = 0; i < HairAreaManager.HairStylesProfile[HairAreaManager.CurrentStyleIndex][ImageIndex][currentAreaSelected].Count; i++)
+            for (int i = 0; currentAreaSelected != -1 && i < HairAreaManager.HairStylesProfile[HairAreaManager.CurrentStyleIndex][ImageIndex][currentAreaSelected].Count; i++)
             {
                 contoursNo.Add(i.ToString());
             }
@@ -1120,7 +1134,7 @@ namespace WpfHairStudio
         {
             try
             {
-                string root = @"";
+                string root = HairAreaManager.AreaData;
                 string xml = SerializeObject(this.imageTransform.Value);
                 if (!Directory.Exists(root))
                     Directory.CreateDirectory(root);
@@ -1136,7 +1150,7 @@ namespace WpfHairStudio
         {
             try
             {
-                string root = @"";
+                string root = HairAreaManager.AreaData;
                 if (File.Exists(root + "\\CameraCalibrationMainSystem" + ".xml"))
                 {
                     this.imageTransform = ImageControl.deserialiseObject(root + "\\CameraCalibrationMainSystem" + ".xml");
@@ -1156,7 +1170,9 @@ namespace WpfHairStudio
             XmlSerializer reader = new XmlSerializer(typeof(Matrix));
             TransformGroup res = new TransformGroup();
 
-            Matrix currentOne = (Matrix)reader.Deserialize(System.IO.File.OpenText(filename));
+            Matrix currentOne;
+            using (StreamReader text = System.IO.File.OpenText(filename))
+                currentOne = (Matrix)reader.Deserialize(text);
             res.Children.Add(new MatrixTransform(currentOne));
             return res;
         }
@@ -1347,7 +1363,7 @@ namespace WpfHairStudio
             {
                 cbScaleH.Items.Add(d);
                 cbScaleV.Items.Add(d);
-                if (d == 1)
+                if (Math.Abs(d - 1) < 0.001)
                 {
                     cbScaleH.SelectedIndex = i;
                     cbScaleV.SelectedIndex = i;

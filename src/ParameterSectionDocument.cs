@@ -405,9 +405,11 @@ namespace WpfHairStudio
         /* Configuration and values element */
         public static XmlNode CreateXMLSection(XmlDocument savingConfig,string sectionName, AppParameter[] parameters)
         {
-            // Only spaces are mapped for the section name; the parameter keys get the full mapping
-            // below.
+            // The section name gets the same mapping as the parameter keys below.
             sectionName = sectionName.Replace(' ', '_');
+            sectionName = sectionName.Replace('(', '8');
+            sectionName = sectionName.Replace(')', '9');
+            sectionName = sectionName.Replace(',', '0');
             XmlNode root = savingConfig.CreateElement(sectionName);
             XmlNode ValuesRoot = savingConfig.CreateElement(sectionName + ".Values");
             for (int i = 0; i < parameters.Length; i++)

@@ -13,6 +13,7 @@ namespace WpfHairStudio
     public partial class SliderCustom : UserControl
     {
         private double lastStoredValue = 0;
+        private static Random rnd = new Random();
         /// <summary>
         /// One list per head view, indexed by picNo; DrawContours keeps every polygon and marker it
         /// adds to a canvas here.
@@ -112,6 +113,7 @@ namespace WpfHairStudio
 
             // Lowering Maximum coerces a larger Value down to it, which raises ValueChanged.
             sSlider.Maximum = fu.FD;
+            sSlider.TickFrequency = fu.FD / 45;
             if(cSelect.IsChecked.Value)
             tbValue.Text = ((int) sSlider.Value).ToString();
             // Each Checked handler unchecks the other three, so the four boxes act as a single
@@ -124,8 +126,9 @@ namespace WpfHairStudio
             if (fu == null) return;
             sSlider.Maximum = fu.SD;
             sSlider.TickFrequency = fu.SD / 45;
+            // SD stays 0 until setSD supplies it; the label then shows 0.
             if (cSelect.IsChecked.Value)
-                tbValue.Text = ((int)this.sSlider.Value).ToString();
+                tbValue.Text = ((int)(this.sSlider.Value * fu.FD / Math.Max(fu.SD, 1))).ToString();
             OD.IsChecked = false; CD.IsChecked = false;
             FD.IsChecked = false;
         }
@@ -135,7 +138,7 @@ namespace WpfHairStudio
             sSlider.Maximum = fu.OD;
             sSlider.TickFrequency = fu.OD / 45;
             if (cSelect.IsChecked.Value)
-                tbValue.Text = ((int)this.sSlider.Value).ToString();
+                tbValue.Text = ((int)(this.sSlider.Value * fu.FD / fu.OD)).ToString();
             SD.IsChecked = false; CD.IsChecked = false;
             FD.IsChecked = false;
         }
@@ -145,7 +148,7 @@ namespace WpfHairStudio
             sSlider.Maximum = fu.CD;
             sSlider.TickFrequency = fu.CD / 45;
             if (cSelect.IsChecked.Value)
-                tbValue.Text = ((int)this.sSlider.Value).ToString();
+                tbValue.Text = ((int)(this.sSlider.Value * fu.FD / fu.CD)).ToString();
             OD.IsChecked = false; SD.IsChecked = false;
             FD.IsChecked = false;
         }
@@ -262,7 +265,6 @@ namespace WpfHairStudio
         /// <returns></returns>
         private Polygon DrawContour(List<Point> polygon)
         {
-            Random rnd = new Random();
             Polygon plgn = new Polygon();
             plgn.Points = new PointCollection(polygon);
             // Next(255) returns 0 to 254, so no channel reaches 255.
