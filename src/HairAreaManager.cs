@@ -39,7 +39,7 @@ namespace WpfHairStudio
         /// Default hair length indexed [image][area]: 0.05 for Side, 0.1 for Top and 0.2 for Back,
         /// written out for a style that has no lengths file.
         /// </summary>
-        public static double[][] defaultHairLength1 = new double[][]{
+        public static double[][] defaultHairLength = new double[][]{
                                                                 new double[]{    
                                                                     0.05,                   //1
                                                                     0.05,                   //2
@@ -159,8 +159,8 @@ namespace WpfHairStudio
             public bool willbeDensity = true;
 
             public int noOneNeededMore = 0;
-            public int noTwoneededMore = 0;
-            public int noThreeneededMore = 0;
+            public int noTwoNeededMore = 0;
+            public int noThreeNeededMore = 0;
             public int noFourNeededMore = 0;
 
             public int[] FUsAvailableForThisArea;
@@ -180,7 +180,7 @@ namespace WpfHairStudio
                     willbeDensity = false;
                 else
                     willbeDensity = true;
-                Imp = Priority;
+                this.Priority = Priority;
                 Area = AreaName;
                 this.FD = FD;
                 this.Type = Type;
@@ -232,7 +232,7 @@ namespace WpfHairStudio
                 }
             }
 
-            public int Imp
+            public int Priority
             {
                 get;
                 set;
@@ -317,7 +317,7 @@ namespace WpfHairStudio
                         fu3 = desiredFUs[2];
                         fu4 = desiredFUs[3];
 
-                        noOneNeededMore = noTwoneededMore = noThreeneededMore = noFourNeededMore = 0;
+                        noOneNeededMore = noTwoNeededMore = noThreeNeededMore = noFourNeededMore = 0;
 
                         NotifyPropertyChanged("FU1");
                         NotifyPropertyChanged("FU2");
@@ -380,7 +380,7 @@ namespace WpfHairStudio
                         NotifyPropertyChanged("FU2");
                         NotifyPropertyChanged("FU3");
                         NotifyPropertyChanged("FU4");
-                        noOneNeededMore = noTwoneededMore = noThreeneededMore = noFourNeededMore = 0;
+                        noOneNeededMore = noTwoNeededMore = noThreeNeededMore = noFourNeededMore = 0;
                     }
                     NotifyPropertyChanged("_OD");
                 }
@@ -429,7 +429,7 @@ namespace WpfHairStudio
                         fu2 = (int)(0.5 * desiredFUs[1]);
                         fu3 = (int)(0.5 * desiredFUs[2]);
                         fu4 = (int)(0.5 * desiredFUs[3]);
-                        noOneNeededMore = noTwoneededMore = noThreeneededMore = noFourNeededMore = 0;
+                        noOneNeededMore = noTwoNeededMore = noThreeNeededMore = noFourNeededMore = 0;
 
                         NotifyPropertyChanged("FU1");
                         NotifyPropertyChanged("FU2");
@@ -486,7 +486,7 @@ namespace WpfHairStudio
                             fu2 = suggestedFUs[1];
                             fu3 = suggestedFUs[2];
                             fu4 = suggestedFUs[3];
-                            noOneNeededMore = noTwoneededMore = noThreeneededMore = noFourNeededMore = 0;
+                            noOneNeededMore = noTwoNeededMore = noThreeNeededMore = noFourNeededMore = 0;
 
                             NotifyPropertyChanged("FU1");
                             NotifyPropertyChanged("FU2");
@@ -768,7 +768,7 @@ namespace WpfHairStudio
                     {
                         // Integer division on the single count, so an odd shortfall of singles
                         // loses half a unit before the weights are added.
-                        int temp = (int)(noOneNeededMore / 2 + noTwoneededMore + noThreeneededMore * 1.5 + noFourNeededMore * 2);
+                        int temp = (int)(noOneNeededMore / 2 + noTwoNeededMore + noThreeNeededMore * 1.5 + noFourNeededMore * 2);
                         if (!(temp > 0))
                         {
                             if (Type == "Hairline")
@@ -805,7 +805,7 @@ namespace WpfHairStudio
             {
                 get
                 {
-                    return ((noOneNeededMore > 0) || (noTwoneededMore > 0) || (noThreeneededMore > 0) || (noFourNeededMore > 0));
+                    return ((noOneNeededMore > 0) || (noTwoNeededMore > 0) || (noThreeNeededMore > 0) || (noFourNeededMore > 0));
                 }
                 // Ignores the value, so assigning to RequireMore has no effect beyond the call.
                 set
@@ -837,32 +837,32 @@ namespace WpfHairStudio
                         Use1 = true;
                     }
 
-                if (noTwoneededMore != 0)
-                    if (noTwoneededMore < remaining[1])
+                if (noTwoNeededMore != 0)
+                    if (noTwoNeededMore < remaining[1])
                     {
-                        AFU2 += noTwoneededMore;
-                        remaining[1] -= noTwoneededMore;
+                        AFU2 += noTwoNeededMore;
+                        remaining[1] -= noTwoNeededMore;
                         Use2 = true;
                     }
                     else
                     {
                         AFU2 += remaining[1];
-                        noTwoneededMore -= remaining[1];
+                        noTwoNeededMore -= remaining[1];
                         remaining[1] = 0;
                         Use2 = true;
                     }
 
-                if (noThreeneededMore != 0)
-                    if (noThreeneededMore < remaining[2])
+                if (noThreeNeededMore != 0)
+                    if (noThreeNeededMore < remaining[2])
                     {
-                        AFU3 += noThreeneededMore;
-                        remaining[2] -= noThreeneededMore;
+                        AFU3 += noThreeNeededMore;
+                        remaining[2] -= noThreeNeededMore;
                         Use3 = true;
                     }
                     else
                     {
                         AFU3 += remaining[2];
-                        noThreeneededMore -= remaining[2];
+                        noThreeNeededMore -= remaining[2];
                         remaining[2] = 0;
                         Use3 = true;
                     }
@@ -871,8 +871,8 @@ namespace WpfHairStudio
                 // four-hair grafts, which are the last to be filled. Example: 8 ones, 3 twos and 3
                 // threes give 8/4 + 3/2 + 3/1.5 = 2 + 1 + 2 = 5 fours, because the first two terms
                 // use integer division.
-                noFourNeededMore = (int)(noOneNeededMore / 4 + noTwoneededMore / 2 + noThreeneededMore / 1.5);
-                noOneNeededMore = noTwoneededMore = noThreeneededMore = 0;
+                noFourNeededMore = (int)(noOneNeededMore / 4 + noTwoNeededMore / 2 + noThreeNeededMore / 1.5);
+                noOneNeededMore = noTwoNeededMore = noThreeNeededMore = 0;
 
                 if (noFourNeededMore != 0)
                     if (noFourNeededMore < remaining[3])
@@ -916,11 +916,11 @@ namespace WpfHairStudio
                             int index = Array.IndexOf(FUsAvailable, FUsAvailable.Max());
                             if (index == 2)
                             {
-                                noThreeneededMore += (int)((FU4 + noFourNeededMore - AFU4) * 1.5);
+                                noThreeNeededMore += (int)((FU4 + noFourNeededMore - AFU4) * 1.5);
                             }
                             else if (index == 1)
                             {
-                                noTwoneededMore += (FU4 + noFourNeededMore - AFU4) * 2;
+                                noTwoNeededMore += (FU4 + noFourNeededMore - AFU4) * 2;
                             }
                             else if (index == 0)
                             {
@@ -934,11 +934,11 @@ namespace WpfHairStudio
                         int index = Array.IndexOf(FUsAvailable, FUsAvailable.Max());
                         if (index == 2)
                         {
-                            noThreeneededMore += (int)((FU4 + noFourNeededMore - AFU4) * 1.5 );
+                            noThreeNeededMore += (int)((FU4 + noFourNeededMore - AFU4) * 1.5 );
                         }
                         else if (index == 1)
                         {
-                            noTwoneededMore += (FU4 + noFourNeededMore - AFU4) * 2;
+                            noTwoNeededMore += (FU4 + noFourNeededMore - AFU4) * 2;
                         }
                         else if (index == 0)
                         {
@@ -956,13 +956,13 @@ namespace WpfHairStudio
             /// </summary>
             private void FU3Adjusted(int[] FUsAvailable)
             {
-                if (FU3 + noThreeneededMore > 0)
+                if (FU3 + noThreeNeededMore > 0)
                 {
                     if (Use3)
                     {
-                        if (!((FU3 + noThreeneededMore) > FUsAvailable[2]))
+                        if (!((FU3 + noThreeNeededMore) > FUsAvailable[2]))
                         {
-                            AFU3 = FU3 + noThreeneededMore;
+                            AFU3 = FU3 + noThreeNeededMore;
                         }
                         else
                         {
@@ -970,15 +970,15 @@ namespace WpfHairStudio
                             int index = Array.IndexOf(FUsAvailable, FUsAvailable.Max());
                             if (index == 3)
                             {
-                                noFourNeededMore += (int)((FU3 + noThreeneededMore - AFU3) / 1.5);
+                                noFourNeededMore += (int)((FU3 + noThreeNeededMore - AFU3) / 1.5);
                             }
                             else if (index == 1)
                             {
-                                noTwoneededMore += (int)((FU3 + noThreeneededMore - AFU3) * 1.5);
+                                noTwoNeededMore += (int)((FU3 + noThreeNeededMore - AFU3) * 1.5);
                             }
                             else if (index == 0)
                             {
-                                noOneNeededMore += (FU3 + noThreeneededMore - AFU3) * 3;
+                                noOneNeededMore += (FU3 + noThreeNeededMore - AFU3) * 3;
                             }
                         }
                     }
@@ -988,18 +988,18 @@ namespace WpfHairStudio
                         int index = Array.IndexOf(FUsAvailable, FUsAvailable.Max());
                         if (index == 3)
                         {
-                            noFourNeededMore += (int)((FU3 + noThreeneededMore - AFU3) / 1.5);
+                            noFourNeededMore += (int)((FU3 + noThreeNeededMore - AFU3) / 1.5);
                         }
                         else if (index == 1)
                         {
-                            noTwoneededMore += (int)((FU3 + noThreeneededMore - AFU3) * 1.5);
+                            noTwoNeededMore += (int)((FU3 + noThreeNeededMore - AFU3) * 1.5);
                         }
                         else if (index == 0)
                         {
-                            noOneNeededMore += (FU3 + noThreeneededMore - AFU3) * 3;
+                            noOneNeededMore += (FU3 + noThreeNeededMore - AFU3) * 3;
                         }
                     }
-                    noThreeneededMore = 0;
+                    noThreeNeededMore = 0;
                 }
             }
 
@@ -1010,13 +1010,13 @@ namespace WpfHairStudio
             /// </summary>
             public void FU2Adjusted(int[] FUsAvailable)
             {
-                if (FU2 + noTwoneededMore > 0)
+                if (FU2 + noTwoNeededMore > 0)
                 {
                     if (Use2)
                     {
-                        if (!((FU2 + noTwoneededMore) > FUsAvailable[1]))
+                        if (!((FU2 + noTwoNeededMore) > FUsAvailable[1]))
                         {
-                            AFU2 = FU2 + noTwoneededMore;
+                            AFU2 = FU2 + noTwoNeededMore;
                         }
                         else
                         {
@@ -1024,15 +1024,15 @@ namespace WpfHairStudio
                             int index = Array.IndexOf(FUsAvailable, FUsAvailable.Max());
                             if (index == 2)
                             {
-                                noThreeneededMore += (int)((FU2 + noTwoneededMore - AFU2) / 1.5);
+                                noThreeNeededMore += (int)((FU2 + noTwoNeededMore - AFU2) / 1.5);
                             }
                             if (index == 3)
                             {
-                                noFourNeededMore += (FU2 + noTwoneededMore - AFU2) / 2;
+                                noFourNeededMore += (FU2 + noTwoNeededMore - AFU2) / 2;
                             }
                             if (index == 0)
                             {
-                                noOneNeededMore += (FU2 + noTwoneededMore - AFU2) * 2;
+                                noOneNeededMore += (FU2 + noTwoNeededMore - AFU2) * 2;
                             }
                         }
                     }
@@ -1042,18 +1042,18 @@ namespace WpfHairStudio
                         int index = Array.IndexOf(FUsAvailable, FUsAvailable.Max());
                         if (index == 2)
                         {
-                            noThreeneededMore += (int)((FU2 + noTwoneededMore - AFU2) / 1.5);
+                            noThreeNeededMore += (int)((FU2 + noTwoNeededMore - AFU2) / 1.5);
                         }
                         if (index == 3)
                         {
-                            noFourNeededMore += (FU2 + noTwoneededMore - AFU2) / 2;
+                            noFourNeededMore += (FU2 + noTwoNeededMore - AFU2) / 2;
                         }
                         if (index == 0)
                         {
-                            noOneNeededMore += (FU2 + noTwoneededMore - AFU2) * 2;
+                            noOneNeededMore += (FU2 + noTwoNeededMore - AFU2) * 2;
                         }
                     }
-                    noTwoneededMore = 0;
+                    noTwoNeededMore = 0;
                 }
             }
 
@@ -1068,7 +1068,7 @@ namespace WpfHairStudio
             public int[] recalculate(int[] FUsAvailable)//1 2 3 4
             {
                 afu1 = afu2 = afu3 = afu4 = 0;
-                noOneNeededMore = noTwoneededMore = noThreeneededMore = noFourNeededMore = 0;
+                noOneNeededMore = noTwoNeededMore = noThreeNeededMore = noFourNeededMore = 0;
 
                 if (FUsAvailable == null)
                     return null;
@@ -1098,11 +1098,11 @@ namespace WpfHairStudio
                             int index = Array.IndexOf(FUsAvailable, FUsAvailable.Max());
                             if (index == 1)
                             {
-                                noTwoneededMore = (FU1 - AFU1) / 2;
+                                noTwoNeededMore = (FU1 - AFU1) / 2;
                             }
                             if (index == 2)
                             {
-                                noThreeneededMore = (FU1 - AFU1) / 3;
+                                noThreeNeededMore = (FU1 - AFU1) / 3;
                             }
                             if (index == 3)
                             {
@@ -1171,28 +1171,28 @@ namespace WpfHairStudio
 
                 // Read through the FU getters, so any negative count is clamped to zero before it
                 // is used here.
-                var SFUs = new int[] { FU1, FU2, FU3, FU4 };
+                var currentFUs = new int[] { FU1, FU2, FU3, FU4 };
 
                 int sum = 0;
                 for (int i = 0; i < 4; i++)
                     if (i != index)
-                        sum += (i + 1) * SFUs[i];
+                        sum += (i + 1) * currentFUs[i];
 
                 var r = total - sum - value * (index + 1);
 
-                double[] arr1 = new double[] { 0, 0, 0, 0 };
+                double[] weights = new double[] { 0, 0, 0, 0 };
                 // The class being set keeps weight 0, so the updates below add nothing to it and
                 // leave the value the caller just stored.
-                for (int i = 0; i < 4; i++) if (i != index) arr1[i] = (i + 1);
+                for (int i = 0; i < 4; i++) if (i != index) weights[i] = (i + 1);
 
-                double arr2 = arr1.Sum();
+                double weightSum = weights.Sum();
 
-                for (int i = 0; i < 4; i++) arr1[i] = arr1[i] / arr2;
+                for (int i = 0; i < 4; i++) weights[i] = weights[i] / weightSum;
 
-                fu1 += (int)(r * arr1[0] / 1);
-                fu2 += (int)(r * arr1[1] / 2);
-                fu3 += (int)(r * arr1[2] / 3);
-                fu4 += (int)(r * arr1[3] / 4);
+                fu1 += (int)(r * weights[0] / 1);
+                fu2 += (int)(r * weights[1] / 2);
+                fu3 += (int)(r * weights[2] / 3);
+                fu4 += (int)(r * weights[3] / 4);
 
                 // The class that was set is not notified here, because its own setter raises that
                 // notification after recalculate.
@@ -1209,7 +1209,7 @@ namespace WpfHairStudio
             public int CompareTo(FUInput other)
             {
                 if (other == null) return 1;
-                return Imp.CompareTo(other.Imp);
+                return Priority.CompareTo(other.Priority);
             }
 
             public void NotifyAll()
@@ -1243,7 +1243,7 @@ namespace WpfHairStudio
         }
         /// <summary>
         /// The nine rows follow the order of Areanames, because sectors are built from rows by area
-        /// index. Needs HairStylesProfile to be loaded first, because it reads its Count.
+        /// index.
         /// </summary>
         public HairAreaManager(int x)
         {
@@ -1259,16 +1259,12 @@ namespace WpfHairStudio
             rows.Add(new FUInput(9, "7", 750, "Density",new int[]{0,750,0,0}));
 
             HairTransplantMainControl.Current.progress.setStatus("[Info :] Parsing and loading hair implantation areas geometries");
-            for (int i = 0; i < HairStylesProfile.Count; i++)//no of hair styles presents
-            {
-                int j = 0;
-            }
             hmanager = this;
         }
 
         /// <summary>
-        /// Builds the same nine rows as the other constructor without reading HairStylesProfile.
-        /// IntialiseStylePanel needs hmanager created by one of these first.
+        /// Builds the same nine rows as the other constructor.
+        /// InitialiseStylePanel needs hmanager created by one of these first.
         /// </summary>
         public static void initialiseHairAreaManager()
         {
@@ -1290,7 +1286,7 @@ namespace WpfHairStudio
         /// sectors per style, image and area, and adds one list entry per style. A contour file
         /// that cannot be read leaves its entry null.
         /// </summary>
-        public static void IntialiseStylePanel()
+        public static void InitialiseStylePanel()
         {
             CompleteAreasContour = new Contour[ImagesName.Length][];
             for (int o = 0; o < ImagesName.Length; o++)
@@ -1347,7 +1343,7 @@ namespace WpfHairStudio
                         for (int j = 0; j < str.Length; j++)
                         {
                             var tokens = str[j].Split(new char[] { ' ' });
-                            lengths[i][j] = (double)Double.Parse(tokens[tokens.Length - 1]);
+                            lengths[i][j] = Double.Parse(tokens[tokens.Length - 1]);
                         }
                     }
                     else
@@ -1355,9 +1351,9 @@ namespace WpfHairStudio
 
                         var temp = new string[Areanames.Length];
                         for (int i1 = 0; i1 < temp.Length; i1++)
-                            temp[i1] = Areanames[i1] + " " + defaultHairLength1[i][i1];
+                            temp[i1] = Areanames[i1] + " " + defaultHairLength[i][i1];
                         File.WriteAllLines(directoryHairStyleNames[Currentstyle] + "\\hairLengthsAreaWise." + ImagesName[i], temp);
-                        lengths[i] = defaultHairLength1[i];
+                        lengths[i] = defaultHairLength[i];
                     }
                 }
 
@@ -1425,20 +1421,17 @@ namespace WpfHairStudio
                             }
                         }
                         hmanager.hairsSectors[Currentstyle][i] = new HairsSector[Areanames.Length];
-                        var delSt = 0;
                         if (sty[i] != null)
-                            Parallel.For(0, sty[i].Count, (arono)=>
+                            Parallel.For(0, sty[i].Count, (areaNo)=>
                             {
                                 // The area's graft count for this image, based on the full-density
                                 // value in the matching row.
-                                int imp = (int)(hmanager.rows[arono].FD / divider[i]);
-                                // delSt is always 0, so these checks reduce to a bounds check and
-                                // null checks on the area.
-                                if (arono + delSt < sty[i].Count)
-                                    if (sty[i][arono + delSt] != null)
-                                        if (sty[i][arono].completeArea != null)
-                                            hmanager.hairsSectors[Currentstyle][i][arono] = new HairsSector(sty[i][arono], i, arono, imp, w, h, false);
-                                HairTransplantMainControl.Current.progress.setStatus("[Info :] Rendered area "+Areanames[arono]+" for "+ImagesName[i] );
+                                int imp = (int)(hmanager.rows[areaNo].FD / divider[i]);
+                                if (areaNo < sty[i].Count)
+                                    if (sty[i][areaNo] != null)
+                                        if (sty[i][areaNo].completeArea != null)
+                                            hmanager.hairsSectors[Currentstyle][i][areaNo] = new HairsSector(sty[i][areaNo], i, areaNo, imp, w, h, false);
+                                HairTransplantMainControl.Current.progress.setStatus("[Info :] Rendered area "+Areanames[areaNo]+" for "+ImagesName[i] );
                                 HairTransplantMainControl.Current.progress.setProgressBar(20);
                             });
                 });
@@ -1496,10 +1489,10 @@ namespace WpfHairStudio
         }
 
         /// <summary>
-        /// Sets area ixx to value grafts in every image, scaled by divider for each image. The work
-        /// is queued on each control's dispatcher, so it runs after this method returns.
+        /// Sets area areaIndex to value grafts in every image, scaled by divider for each image. The
+        /// work is queued on each control's dispatcher, so it runs after this method returns.
         /// </summary>
-        public void ChangeHairUnit(int ixx,int value)
+        public void ChangeHairUnit(int areaIndex,int value)
         {
             if(HairTransplantMainControl.Current.loadedAppCompletely)HairTransplantMainControl.Current.progress.ShowScreen(true);
             HairTransplantMainControl.Current.progress.setStatus("[Info :] Changing hair unit... please wait...");
@@ -1512,9 +1505,9 @@ namespace WpfHairStudio
                     int i = j;
                     ctrl[i].Dispatcher.BeginInvoke(new Action<int>((I) => {
                         if (hairsSectors[CurrentStyleIndex][I] != null)
-                        if (ixx < hairsSectors[CurrentStyleIndex][I].Length && hairsSectors[CurrentStyleIndex][I][ixx] != null)
+                        if (areaIndex < hairsSectors[CurrentStyleIndex][I].Length && hairsSectors[CurrentStyleIndex][I][areaIndex] != null)
                         {
-                            hairsSectors[CurrentStyleIndex][I][ixx].changeTotalHairCountTo((int)(value / divider[I]));
+                            hairsSectors[CurrentStyleIndex][I][areaIndex].changeTotalHairCountTo((int)(value / divider[I]));
                         }
                         ctrl[I].UpdateLayout();
                     }), new object[] { i });
@@ -1527,10 +1520,10 @@ namespace WpfHairStudio
         }
 
         /// <summary>
-        /// Moves the first shape point of every hair wider than 1 in contour contourNo of area ixx
-        /// on image i. Any error is ignored.
+        /// Moves the first shape point of every hair wider than 1 in contour contourNo of area
+        /// areaIndex on image i. Any error is ignored.
         /// </summary>
-        public void ChangeHairCurviness1(int i, int ixx,int contourNo, Point value)
+        public void ChangeHairCurviness1(int i, int areaIndex,int contourNo, Point value)
         {
             if (hairsSectors != null)
                 if (!isChangeHairCurviness1)
@@ -1539,9 +1532,9 @@ namespace WpfHairStudio
                         try
                         {
                             if (hairsSectors[CurrentStyleIndex][i] != null)
-                                if (ixx < hairsSectors[CurrentStyleIndex][i].Length && hairsSectors[CurrentStyleIndex][i][ixx] != null)
+                                if (areaIndex < hairsSectors[CurrentStyleIndex][i].Length && hairsSectors[CurrentStyleIndex][i][areaIndex] != null)
                                 {
-                                    var list = HairStylesProfile[CurrentStyleIndex][i][ixx][contourNo].hairs;
+                                    var list = HairStylesProfile[CurrentStyleIndex][i][areaIndex][contourNo].hairs;
                                     for (int j = 0; j < list.Count; j++)
                                     {
                                         if (list[j].currentSize.Width > 1)
@@ -1560,7 +1553,7 @@ namespace WpfHairStudio
         /// <summary>
         /// The same rule for the second shape point.
         /// </summary>
-        public void ChangeHairCurviness2(int i, int ixx,int contourNo, Point value)
+        public void ChangeHairCurviness2(int i, int areaIndex,int contourNo, Point value)
         {
             if (hairsSectors != null)
                 if (!isChangeHairCurviness2)
@@ -1569,9 +1562,9 @@ namespace WpfHairStudio
                        try
                        {
                            if (hairsSectors[CurrentStyleIndex][i] != null)
-                               if (ixx < hairsSectors[CurrentStyleIndex][i].Length && hairsSectors[CurrentStyleIndex][i][ixx] != null)
+                               if (areaIndex < hairsSectors[CurrentStyleIndex][i].Length && hairsSectors[CurrentStyleIndex][i][areaIndex] != null)
                                {
-                                   var list = HairStylesProfile[CurrentStyleIndex][i][ixx][contourNo].hairs;
+                                   var list = HairStylesProfile[CurrentStyleIndex][i][areaIndex][contourNo].hairs;
                                    for (int j = 0; j < list.Count; j++)
                                    {
                                        if (list[j].currentSize.Width > 1)
@@ -1591,7 +1584,7 @@ namespace WpfHairStudio
         /// <summary>
         /// The same rule for the third shape point.
         /// </summary>
-        public void ChangeHairCurviness3(int i, int ixx,int contourNo, Point value)
+        public void ChangeHairCurviness3(int i, int areaIndex,int contourNo, Point value)
         {
             if (hairsSectors != null)
                 if (!isChangeHairCurviness3)
@@ -1600,9 +1593,9 @@ namespace WpfHairStudio
                        try
                        {
                            if (hairsSectors[CurrentStyleIndex][i] != null)
-                               if (ixx < hairsSectors[CurrentStyleIndex][i].Length && hairsSectors[CurrentStyleIndex][i][ixx] != null)
+                               if (areaIndex < hairsSectors[CurrentStyleIndex][i].Length && hairsSectors[CurrentStyleIndex][i][areaIndex] != null)
                                {
-                                   var list = HairStylesProfile[CurrentStyleIndex][i][ixx][contourNo].hairs;
+                                   var list = HairStylesProfile[CurrentStyleIndex][i][areaIndex][contourNo].hairs;
                                    for (int j = 0; j < list.Count; j++)
                                    {
                                        if (list[j].currentSize.Width > 1)
@@ -1623,7 +1616,7 @@ namespace WpfHairStudio
         /// Queued once per image. The last image (Back) restores the arrow cursor and closes the
         /// progress screen once the app has fully loaded.
         /// </summary>
-        public void ChangeHairLengthBy(int ixx,double value)
+        public void ChangeHairLengthBy(int areaIndex,double value)
         {
             if (hairsSectors != null) HairTransplantMainControl.Current.progress.ShowScreen(true);
             HairTransplantMainControl.Current.progress.setStatus("[Info :] Changing hair length by " + value.ToString("#.00") + " units");
@@ -1636,12 +1629,12 @@ namespace WpfHairStudio
                     for (int j = 0; j < ImagesName.Length; j++)
                     {
                         int i = j;
-                        ctrl[i].Dispatcher.BeginInvoke(new Action<int,int>((I,Ixx) =>
+                        ctrl[i].Dispatcher.BeginInvoke(new Action<int,int>((I,AreaIndex) =>
                         {
                             if (hairsSectors[CurrentStyleIndex][I] != null)
-                            if (ixx < hairsSectors[CurrentStyleIndex][I].Length && hairsSectors[CurrentStyleIndex][I][Ixx] != null)
+                            if (areaIndex < hairsSectors[CurrentStyleIndex][I].Length && hairsSectors[CurrentStyleIndex][I][AreaIndex] != null)
                             {
-                                hairsSectors[CurrentStyleIndex][I][Ixx].ChangeHairLengthBy(value);
+                                hairsSectors[CurrentStyleIndex][I][AreaIndex].ChangeHairLengthBy(value);
                             }
                             ctrl[I].UpdateLayout();
                             if (I == ImagesName.Length - 1)
@@ -1659,7 +1652,7 @@ namespace WpfHairStudio
                                     HairTransplantMainControl.Current.progress.CloseScreen();
                                 }
                             }
-                        }), new object[] { i , ixx});
+                        }), new object[] { i , areaIndex});
 
                     }
                     if(HairTransplantMainControl.Current.loadedAppCompletely) HairTransplantMainControl.Current.progress.CloseScreen();
@@ -1669,20 +1662,19 @@ namespace WpfHairStudio
         }
 
         /// <summary>
-        /// Runs synchronously on the caller's thread for area ixx in every image of the current
-        /// style.
+        /// Runs synchronously on the caller's thread for area areaIndex in every image of the
+        /// current style.
         /// </summary>
-        public void Reset(int ixx)
+        public void Reset(int areaIndex)
         {
             if (hairsSectors != null)
             {
-                for (int j = 0; j < ImagesName.Length; j++)
+                for (int i = 0; i < ImagesName.Length; i++)
                 {
-                    int i = j;
                     if (hairsSectors[CurrentStyleIndex][i] != null)
-                    if (ixx < hairsSectors[CurrentStyleIndex][i].Length && hairsSectors[CurrentStyleIndex][i][ixx] != null)
+                    if (areaIndex < hairsSectors[CurrentStyleIndex][i].Length && hairsSectors[CurrentStyleIndex][i][areaIndex] != null)
                     {
-                        hairsSectors[CurrentStyleIndex][i][ixx].Reset();
+                        hairsSectors[CurrentStyleIndex][i][areaIndex].Reset();
                     }
                 }
             }
@@ -1765,39 +1757,39 @@ namespace WpfHairStudio
                                 {
                                     if (hairsSectors[K][I] != null)
                                     {
-                                        for (int ixx = 0; ixx < hairsSectors[K][I].Length; ixx++)
-                                            if (hairsSectors[K][I][ixx] != null)
+                                        for (int areaIndex = 0; areaIndex < hairsSectors[K][I].Length; areaIndex++)
+                                            if (hairsSectors[K][I][areaIndex] != null)
                                             {
                                                 if (K == 0)
                                                 {
                                                     if (I == 1)
                                                     {
-                                                        if (ixx == 0)
-                                                            hairsSectors[K][I][ixx].ChangeHairThickness(0.75 * thickness);
-                                                        else if (ixx >= 1 && ixx <= 2)
+                                                        if (areaIndex == 0)
+                                                            hairsSectors[K][I][areaIndex].ChangeHairThickness(0.75 * thickness);
+                                                        else if (areaIndex >= 1 && areaIndex <= 2)
                                                         {
-                                                            hairsSectors[K][I][ixx].ChangeHairThickness(0.35 * thickness);
-                                                            if (ixx == 1 || ixx == 0)
-                                                                hairsSectors[K][I][ixx].ChangeHairThickness(1.3 * thickness, 1);
+                                                            hairsSectors[K][I][areaIndex].ChangeHairThickness(0.35 * thickness);
+                                                            if (areaIndex == 1 || areaIndex == 0)
+                                                                hairsSectors[K][I][areaIndex].ChangeHairThickness(1.3 * thickness, 1);
                                                         }
-                                                        else if (ixx == 3)
-                                                            hairsSectors[K][I][ixx].ChangeHairThickness(0.55 * thickness);
-                                                        else if (ixx == 4 || ixx == 5)
-                                                            hairsSectors[K][I][ixx].ChangeHairThickness(0.95 * thickness);
-                                                        else if (ixx == 6 || ixx == 7)
-                                                            hairsSectors[K][I][ixx].ChangeHairThickness(0.8 * thickness);
+                                                        else if (areaIndex == 3)
+                                                            hairsSectors[K][I][areaIndex].ChangeHairThickness(0.55 * thickness);
+                                                        else if (areaIndex == 4 || areaIndex == 5)
+                                                            hairsSectors[K][I][areaIndex].ChangeHairThickness(0.95 * thickness);
+                                                        else if (areaIndex == 6 || areaIndex == 7)
+                                                            hairsSectors[K][I][areaIndex].ChangeHairThickness(0.8 * thickness);
                                                         else
-                                                            hairsSectors[K][I][ixx].ChangeHairThickness(thickness); 
+                                                            hairsSectors[K][I][areaIndex].ChangeHairThickness(thickness); 
                                                     }
                                                     else if (I == 0)
                                                     {
-                                                        hairsSectors[K][I][ixx].ChangeHairThickness(0.75 * thickness); 
+                                                        hairsSectors[K][I][areaIndex].ChangeHairThickness(0.75 * thickness); 
                                                     }
                                                     else
-                                                        hairsSectors[K][I][ixx].ChangeHairThickness(2 * thickness);
+                                                        hairsSectors[K][I][areaIndex].ChangeHairThickness(2 * thickness);
                                                 }
                                                 else
-                                                    hairsSectors[K][I][ixx].ChangeHairThickness(thickness);
+                                                    hairsSectors[K][I][areaIndex].ChangeHairThickness(thickness);
                                             }
                                     }
                                     if (I == ImagesName.Length - 1)

@@ -96,7 +96,7 @@ namespace WpfHairStudio
 			{
                 progress.setStatus("[Info :] Loading all hair styles... please wait...");
 				HairAreaManager.initialiseHairAreaManager();
-				HairAreaManager.IntialiseStylePanel();
+				HairAreaManager.InitialiseStylePanel();
 				hmgr = HairAreaManager.hmanager;
 
 				progress.setStatus("[Info :] Coloring and Shaping hair styles... please wait...");

@@ -832,7 +832,7 @@ namespace WpfHairStudio
                 if (isNewArea)
                 {
                     HairTransplantMainControl.Current.progress.setStatus("[Info :] Creating the area " + areaname + " for the hair styles... please wait...");
-                    newArea.Create( HairAreaManager.defaultHairLength1[ImageIndex][Array.IndexOf(HairAreaManager.Areanames, areaname)]);
+                    newArea.Create( HairAreaManager.defaultHairLength[ImageIndex][Array.IndexOf(HairAreaManager.Areanames, areaname)]);
                     newArea.completeArea = HairAreaManager.CompleteAreasContour[ImageIndex][Array.IndexOf(HairAreaManager.Areanames, areaname)];
                 }
                 else
@@ -842,19 +842,19 @@ namespace WpfHairStudio
                     try
                     {
                         string[] content = System.IO.File.ReadAllLines(fileRoot + "\\hairLengthsAreaWise." + HairAreaManager.ImagesName[ImageIndex]);
-                        double[] defaultHairLength1 = new double[HairAreaManager.Areanames.Length];
+                        double[] hairLengths = new double[HairAreaManager.Areanames.Length];
                         for (int i = 0; i < content.Length; i++)
                         {
                             string[] parts = content[i].Split(' ');
                            
-                            defaultHairLength1[i] = double.Parse(parts[parts.Length - 1]);
+                            hairLengths[i] = double.Parse(parts[parts.Length - 1]);
                         }
-                        newArea.Create(defaultHairLength1[Array.IndexOf(HairAreaManager.Areanames, areaname)]);
+                        newArea.Create(hairLengths[Array.IndexOf(HairAreaManager.Areanames, areaname)]);
 
                     }
                     catch (Exception ex)
                     {
-                        newArea.Create(HairAreaManager.defaultHairLength1[ImageIndex][Array.IndexOf(HairAreaManager.Areanames, areaname)]);
+                        newArea.Create(HairAreaManager.defaultHairLength[ImageIndex][Array.IndexOf(HairAreaManager.Areanames, areaname)]);
                     }
                 }
                 HairTransplantMainControl.Current.progress.setStatus("[Info :] Finishing... please wait...");
