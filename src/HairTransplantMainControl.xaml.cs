@@ -671,13 +671,13 @@ namespace WpfHairStudio
 		{
 			// Indexes follow the XAML item order 1.5, 2, 2.2 and 2.5.
 			if (cbFUSelection.SelectedIndex == 0)
-				HairsSector.FUTOgu = 1.5;
+				HairsSector.HairsPerFU = 1.5;
 			else if (cbFUSelection.SelectedIndex == 1)
-				HairsSector.FUTOgu = 2;
+				HairsSector.HairsPerFU = 2;
 			else if (cbFUSelection.SelectedIndex == 2)
-				HairsSector.FUTOgu = 2.2;
+				HairsSector.HairsPerFU = 2.2;
 			else if (cbFUSelection.SelectedIndex == 3)
-				HairsSector.FUTOgu = 2.5;
+				HairsSector.HairsPerFU = 2.5;
 
 			// SelectedIndex="0" in the XAML raises this handler during InitializeComponent, before
 			// sSlider exists. Nudging the value raises ValueChanged so the areas recompute with

@@ -21,9 +21,10 @@ namespace WpfHairStudio
         public static int NoDivisions = 45;
 
         /// <summary>
-        /// Scale factor applied to every requested hair count in changeTotalHairCountTo.
+        /// Hairs per FU, the factor applied to every requested hair count in
+        /// changeTotalHairCountTo.
         /// </summary>
-        public static double FUTOgu = 1;
+        public static double HairsPerFU = 1;
 
         public List<Hair>[] samples;
         public List<Point> area;
@@ -33,7 +34,7 @@ namespace WpfHairStudio
 
         private int noGraftsPerSqCmArea;
         
-        private static double HairArrangementSensitiviy = 0.1;
+        private static double HairArrangementSensitivity = 0.1;
         private int AreaOfRegion;
         private int NoOfHairsPerDivision, HairCount = 0, MinHairCount = 0, MaxHairCount = 0;
         private int picNo, areaNo;
@@ -203,8 +204,7 @@ namespace WpfHairStudio
             if (samples != null)
                 RemoveHairsFromView();
             samples = new List<Hair>[NoDivisions];
-            var sp = areaOfStyle.getSpreadOutHairs(MaxHairCount, true);
-            List<Hair> hairsArranged = sp;
+            List<Hair> hairsArranged = areaOfStyle.getSpreadOutHairs(MaxHairCount, true);
             AllHairsArranged = new List<Hair>();
             int selI = 0;
             for (int j = 0; j < samples.Length; j++) samples[j] = new List<Hair>();
@@ -355,16 +355,16 @@ namespace WpfHairStudio
             HairAreaManager.ctrl[picNo].UpdateLayout();
         }
 
-        static double colorGradientVariartion = 0.5;
+        static double colorGradientVariation = 0.5;
 
         public static System.Windows.Media.LinearGradientBrush CreateBrush(int picNo, System.Windows.Media.Color color)
         {
             try
             {
-                colorGradientVariartion = 0.5;
+                colorGradientVariation = 0.5;
                 // Near-black colours get almost no gradient, because darkening them by half would
                 // make no visible difference.
-                if (color.R < 20 && color.B < 20 && color.G < 20) colorGradientVariartion = 0.005;
+                if (color.R < 20 && color.B < 20 && color.G < 20) colorGradientVariation = 0.005;
                 double angle = 0;
                 if (picNo == 0)
                 {
@@ -382,10 +382,10 @@ namespace WpfHairStudio
                 // at 0.5 becomes 100.
                 System.Windows.Media.Color color1 =
                    System.Windows.Media.Color.FromArgb(
-                  (byte)255,
-                                      (byte)Math.Max(0, (1 - colorGradientVariartion) * color.R),
-                                      (byte)Math.Max(0, (1 - colorGradientVariartion) * color.G),
-                                      (byte)Math.Max(0, (1 - colorGradientVariartion) * color.B));
+                  255,
+                                      (byte)Math.Max(0, (1 - colorGradientVariation) * color.R),
+                                      (byte)Math.Max(0, (1 - colorGradientVariation) * color.G),
+                                      (byte)Math.Max(0, (1 - colorGradientVariation) * color.B));
 
                 System.Windows.Media.LinearGradientBrush brush = new System.Windows.Media.LinearGradientBrush
                  (color, color1, angle);
@@ -402,16 +402,16 @@ namespace WpfHairStudio
         /// the base once it would pass 244 or go more than 30 above the base, which gives a slight
         /// streaky variation.
         /// </summary>
-        public void ChangeHairColor(System.Windows.Media.Color brushG)
+        public void ChangeHairColor(System.Windows.Media.Color baseColor)
         {
-            System.Windows.Media.Color col = System.Windows.Media.Color.FromRgb(brushG.R, brushG.G, brushG.B);
+            System.Windows.Media.Color col = System.Windows.Media.Color.FromRgb(baseColor.R, baseColor.G, baseColor.B);
             for (int i = 0; i < samples.Length; i++)
             {
-                if (col.R + 2 > 244 || col.R > brushG.R + 30) col.R = brushG.R;
+                if (col.R + 2 > 244 || col.R > baseColor.R + 30) col.R = baseColor.R;
                 else col.R += 2;
-                if (col.G + 2 > 244 || col.G > brushG.G + 30) col.G = brushG.G;
+                if (col.G + 2 > 244 || col.G > baseColor.G + 30) col.G = baseColor.G;
                 else col.G += 2;
-                if (col.B + 2 > 244 || col.B > brushG.B + 30) col.B = brushG.B;
+                if (col.B + 2 > 244 || col.B > baseColor.B + 30) col.B = baseColor.B;
                 else col.B += 2;
                 System.Windows.Media.LinearGradientBrush brush
                         = CreateBrush(picNo,col);
@@ -483,38 +483,27 @@ namespace WpfHairStudio
             HairAreaManager.ctrl[picNo].UpdateLayout();
         }
 
-        public void ChangeHairCurvatureP3(Point p2)
+        public void ChangeHairCurvatureP3(Point p3)
         {
             for (int i = 0; i < samples.Length; i++)
             {
 
                 for (int j = 0; j < samples[i].Count; j++)
                 {
-                    samples[i][j].SetPositionP3(p2);
+                    samples[i][j].SetPositionP3(p3);
                 }
             }
             HairAreaManager.ctrl[picNo].UpdateLayout();
         }
 
-        /// <summary>
-        /// Splitting the sign and then multiplying it back in leaves the same signed value that the
-        /// hairs receive.
-        /// </summary>
         public void ChangeHairLengthBy(double distance)
         {
-            int mul;
-            if (distance < 0)
-            {
-                mul = -1;
-                distance = -distance;
-            }
-            else mul = 1;
             for (int i = 0; i < samples.Length; i++)
             {
 
                 for (int j = 0; j < samples[i].Count; j++)
                 {
-                    samples[i][j].SetPositionP3By(mul * distance);
+                    samples[i][j].SetPositionP3By(distance);
                 }
             }
         }
@@ -573,7 +562,7 @@ namespace WpfHairStudio
 
             try
             {
-                hairCount = (int)Math.Ceiling(FUTOgu * hairCount);
+                hairCount = (int)Math.Ceiling(HairsPerFU * hairCount);
                 if (prevHairCount < hairCount)
                 {
                     for (int i = prevHairCount;  i<hairCount; i++)
