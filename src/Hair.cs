@@ -110,16 +110,10 @@ namespace WpfHairStudio
                         directionAngle = Math.Atan2(GeneralDirection.Y, GeneralDirection.X) * 180.0 / Math.PI;
                         rotationMatrix = new RotateTransform(-directionAngle);
                         double hairlength = (hairPoints[3] - hairPoints[0]).Length;
-                        double[] p1 = { 0.25, 0.75 };
+                        // The control points are taken from hairPoints relative to the root, as in
+                        // updatePoints.
                         for (int i = 0; i < 2; i++)
                         {
-                            double yerr = 0.01;
-                            if (picNo == 0) yerr = 0;
-                            if (picNo == 1) yerr = 0;
-                            if (picNo == 2) yerr = 0;
-                            // v and yerr are computed but never read; the control points are
-                            // taken from hairPoints relative to the root, as in updatePoints.
-                            Vector v = new Vector((hairlength * p1[i]), yerr * hairlength);
                             hairpointsDel[i] = rotationMatrix.Transform((Point)(hairPoints[i + 1] - hairPoints[0]));
                         }
                         hairpointsDel[2] = new Point(hairlength, 0);
@@ -162,10 +156,10 @@ namespace WpfHairStudio
         /// <summary>
         /// GeneralDirection is set first, because updatePoints reads it to compute the angle.
         /// </summary>
-        public void SetPosition(Point p1, Point P1, Point P2, Point p3,Vector GeneralDirection)
+        public void SetPosition(Point root, Point control1, Point control2, Point tip,Vector GeneralDirection)
         {
             this.GeneralDirection = GeneralDirection;
-            updatePoints(p1,P1,P2,p3);
+            updatePoints(root,control1,control2,tip);
         }
 
         /// <summary>
