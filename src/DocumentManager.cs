@@ -21,7 +21,7 @@ namespace WpfHairStudio
     {
         PdfDocument Pdf;
         public string PatientsDirectory;
-        public string PatientsDirectoryHairSTudio;
+        public string PatientsDirectoryHairStudio;
 
         //Different for different report
         List<Rect> pagesAreaToPrintOn;
@@ -68,9 +68,9 @@ namespace WpfHairStudio
 
             // The long date follows the current culture, so the folder name changes with regional
             // settings. Reports made on the same day share one folder.
-            PatientsDirectoryHairSTudio = PatientsDirectory + "\\HairStudio " + DateTime.Now.ToLongDateString();
-            if (!Directory.Exists(PatientsDirectoryHairSTudio))
-                Directory.CreateDirectory(PatientsDirectoryHairSTudio);
+            PatientsDirectoryHairStudio = PatientsDirectory + "\\HairStudio " + DateTime.Now.ToLongDateString();
+            if (!Directory.Exists(PatientsDirectoryHairStudio))
+                Directory.CreateDirectory(PatientsDirectoryHairStudio);
 
 
             // Opened in Import mode, so its pages can only be copied into a new document.

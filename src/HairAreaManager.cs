@@ -1313,7 +1313,7 @@ namespace WpfHairStudio
                 ctrl = new ImageControl[]{
                  HairTransplantMainControl.Current.Side,
                  HairTransplantMainControl.Current.Top,
-                 HairTransplantMainControl.Current.Bottom
+                 HairTransplantMainControl.Current.Back
                 };
             }));
 

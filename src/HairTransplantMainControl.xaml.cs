@@ -38,10 +38,10 @@ namespace WpfHairStudio
 			Side.loadTemplateImage(0, "Side", HairAreaManager.AreaData + "\\Icons\\SideTemplate.png");
 			Top.loadTemplateImage(1, "Top", HairAreaManager.AreaData + "\\Icons\\TopTemplate.png");
 			TopTemplated.Source = Top.imgTemplate.Source;
-			Bottom.loadTemplateImage(2, "Back", HairAreaManager.AreaData + "\\Icons\\BackTemplate.png");
+			Back.loadTemplateImage(2, "Back", HairAreaManager.AreaData + "\\Icons\\BackTemplate.png");
 
 			this.zoomBorderSide.disableRightClick = true;
-			HairTransplantMainControl.Current.zoomBorderTop.disableRightClick = true;
+			this.zoomBorderTop.disableRightClick = true;
 			this.zoomBorderBack.disableRightClick = true;
 			// Scales thickness to screen width. On a 1366-wide screen this gives 0.8; on a
 			// 1920-wide screen it gives about 1.12.
@@ -62,18 +62,18 @@ namespace WpfHairStudio
 			{
 				try
 				{
-					int curv = 1;
+					int topView = 1;
 					// Places each label at the middle point of its region in regions[1], scaled
 					// from normalized coordinates to the simulated image size. Rows from index 3
 					// on use 0.84 vertically instead of 0.95.
-					int p = HairAreaManager.regions[curv][i].Count / 2;
-					if (p < HairAreaManager.regions[curv][i].Count)
+					int p = HairAreaManager.regions[topView][i].Count / 2;
+					if (p < HairAreaManager.regions[topView][i].Count)
 					{
-						Canvas.SetLeft(tbHairs[i], 0.95 * HairAreaManager.regions[curv][i][p].center.X * Top.cbSimulate.Width);
+						Canvas.SetLeft(tbHairs[i], 0.95 * HairAreaManager.regions[topView][i][p].center.X * Top.cbSimulate.Width);
 						if (i < 3)
-							Canvas.SetTop(tbHairs[i], 0.95 * HairAreaManager.regions[curv][i][p].center.Y * Top.cbSimulate.Height);
+							Canvas.SetTop(tbHairs[i], 0.95 * HairAreaManager.regions[topView][i][p].center.Y * Top.cbSimulate.Height);
 						else
-							Canvas.SetTop(tbHairs[i], 0.84 * HairAreaManager.regions[curv][i][p].center.Y * Top.cbSimulate.Height);
+							Canvas.SetTop(tbHairs[i], 0.84 * HairAreaManager.regions[topView][i][p].center.Y * Top.cbSimulate.Height);
 					}
 					tbHairs[i].UpdateLayout();
 				}
@@ -85,7 +85,7 @@ namespace WpfHairStudio
 			}
 			HairMap.UpdateLayout();
 		}
-		public void hairMangerInitialise(bool showPopupScreen=true)
+		public void hairManagerInitialise(bool showPopupScreen=true)
 		{
 			if(showPopupScreen)
                 progress.ShowScreen(true);
@@ -107,24 +107,24 @@ namespace WpfHairStudio
 				progress.setStatus("[Info :] Initialising UI ");
 				this.Dispatcher.BeginInvoke(new Action(() =>
 				{
-					int c = 0;
+					int column = 0;
 					
-					int d = 0;
+					int row = 0;
 					FUHairSliders = new SliderCustom[hmgr.rows.Count];
 					cbHairCurviness.Items.Clear();
 					for (int i = 0; i < FUHairSliders.Length; i++)
 					{
 						FUHairSliders[i] = new SliderCustom();
 						FUHairSliders[i].setParameter(i, hmgr.rows[i].Area, hmgr.rows[i], OnSliderMove);
-						Grid.SetRow(FUHairSliders[i], d);
-						Grid.SetColumn(FUHairSliders[i], c);
-						d++;
-						// d only reaches rows.Count after the last slider, so every slider stays
+						Grid.SetRow(FUHairSliders[i], row);
+						Grid.SetColumn(FUHairSliders[i], column);
+						row++;
+						// row only reaches rows.Count after the last slider, so every slider stays
 						// in column 0 with one grid row each. The XAML defines nine rows.
-						if (d >= hmgr.rows.Count)
+						if (row >= hmgr.rows.Count)
 						{
-							d = 0;
-							c++;
+							row = 0;
+							column++;
 						}
 						gridslidersFU.Children.Add(FUHairSliders[i]);
 						cbHairCurviness.Items.Add(hmgr.rows[i].Area);
@@ -205,8 +205,8 @@ namespace WpfHairStudio
 			// Guards against re-entry. Redistributing to the area sliders calls OnSliderMove,
 			// which may write back to this slider; the guard keeps that write from redistributing
 			// again.
-			if (AlreadyChaning) return;
-			AlreadyChaning = true;
+			if (AlreadyChanging) return;
+			AlreadyChanging = true;
 
 			if (changeValues)
 			{
@@ -214,35 +214,35 @@ namespace WpfHairStudio
 				for (int i = 0; i < FUHairSliders.Length; i++)
 				{
 					if (FUHairSliders[i].cSelect.IsChecked.Value)
-						FUHairSliders[i].setBarAt(sSlider.Value / 7300);
+						FUHairSliders[i].setBarAt(sSlider.Value / sSlider.Maximum);
 				}
 				fromMainBar = false;
 			}
 			else
 				changeValues = true;
-			AlreadyChaning = false;
+			AlreadyChanging = false;
 			
 		}
 
 		private void GridSplitter_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
 		}
-		bool AlreadyChaning = false;
-		bool bzxtrl1Over = false;
-		bool bzxtrl2Over = false;
+		bool AlreadyChanging = false;
+		bool bezierHandle1Over = false;
+		bool bezierHandle2Over = false;
 		int SelectedAreaHair =-1;
-		private void bzxtrl1_MouseMove(object sender, MouseEventArgs e)
+		private void bezierHandle1_MouseMove(object sender, MouseEventArgs e)
 		{
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
-				bzxtrl1Over = true;
+				bezierHandle1Over = true;
 			}
 		}
-		private void bzxtrl2_MouseMove(object sender, MouseEventArgs e)
+		private void bezierHandle2_MouseMove(object sender, MouseEventArgs e)
 		{
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
-				bzxtrl2Over = true;
+				bezierHandle2Over = true;
 			}
 		}
 		private void cbHairCurviness_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -258,17 +258,17 @@ namespace WpfHairStudio
                 cbContourNo.ItemsSource = cArray;
 				cbContourNo.Items.Refresh();
 			}
-			Canvas.SetTop(bzxtrl1, 35);
-			Canvas.SetLeft(bzxtrl1, 20);
+			Canvas.SetTop(bezierHandle1, 35);
+			Canvas.SetLeft(bezierHandle1, 20);
 			sampleBezier.Point1 = new Point(20, 0);
-			Canvas.SetTop(bzxtrl2, 35);
-			Canvas.SetLeft(bzxtrl2, 40);
+			Canvas.SetTop(bezierHandle2, 35);
+			Canvas.SetLeft(bezierHandle2, 40);
 			sampleBezier.Point2 = new Point(40, 0);
-			Canvas.SetTop(bzxtrl3, 35);
-			Canvas.SetLeft(bzxtrl3, 50);
+			Canvas.SetTop(bezierHandle3, 35);
+			Canvas.SetLeft(bezierHandle3, 50);
 			sampleBezier.Point3 = new Point(50, 0);
 		
-			BezierCabvas.UpdateLayout();
+			BezierCanvas.UpdateLayout();
 		}
 		private void btHairLengthminus_Click(object sender, RoutedEventArgs e)
 		{
@@ -283,7 +283,7 @@ namespace WpfHairStudio
 				sampleBezier.Point3 = sampleBezier.Point3 - new System.Windows.Vector(0.5, 0);
 
 				hmgr.ChangeHairLengthBy(SelectedAreaHair, -2.5);
-				BezierCabvas.UpdateLayout();
+				BezierCanvas.UpdateLayout();
 			}
 				btHairLengthminus.IsEnabled = true;
 		}
@@ -331,10 +331,10 @@ namespace WpfHairStudio
 				sampleBezier.Point3 = sampleBezier.Point3 + new System.Windows.Vector(0.5, 0);
 
 				hmgr.ChangeHairLengthBy(SelectedAreaHair, 2.5);
-				BezierCabvas.UpdateLayout();
+				BezierCanvas.UpdateLayout();
 			}
 		}
-		private void BezierCabvas_MouseMove(object sender, MouseEventArgs e)
+		private void BezierCanvas_MouseMove(object sender, MouseEventArgs e)
 		{
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
@@ -344,45 +344,45 @@ namespace WpfHairStudio
 				}
 				else
 				{
-					Point p = e.GetPosition(BezierCabvas);
-					if (bzxtrl1Over)
+					Point p = e.GetPosition(BezierCanvas);
+					if (bezierHandle1Over)
 					{
-						Canvas.SetTop(bzxtrl1, p.Y);
-						Canvas.SetLeft(bzxtrl1, p.X);
-						double og = 20;
-						// 'og' is the handle's default X (20, 40 or 50), 10 is the handle-to-curve
+						Canvas.SetTop(bezierHandle1, p.Y);
+						Canvas.SetLeft(bezierHandle1, p.X);
+						double defaultX = 20;
+						// defaultX is the handle's default X (20, 40 or 50), 10 is the handle-to-curve
 						// X offset, and 35 is the path's Canvas.Top. For handle 1, p=(30,35) gives
 						// (0,0) and p=(10,15) gives (1,1).
-						double percentageOfXChange = (-p.X + og + 10) / og;
-						double percentageOfYChange = (-p.Y + 35) / og;
+						double percentageOfXChange = (-p.X + defaultX + 10) / defaultX;
+						double percentageOfYChange = (-p.Y + 35) / defaultX;
 						sampleBezier.Point1 = new Point(p.X - 10, p.Y - 35);
-						bzxtrl1.UpdateLayout();
+						bezierHandle1.UpdateLayout();
 						hmgr.ChangeHairCurviness1(cbPicture.SelectedIndex, SelectedAreaHair,selectedContourNo, new Point(percentageOfXChange, percentageOfYChange));
-						BezierCabvas.UpdateLayout();
+						BezierCanvas.UpdateLayout();
 					}
-					else if (bzxtrl2Over)
+					else if (bezierHandle2Over)
 					{
-						Canvas.SetTop(bzxtrl2, p.Y);
-						Canvas.SetLeft(bzxtrl2, p.X);
-						bzxtrl2.UpdateLayout();
-						double og = 40;
-						double percentageOfXChange = (-p.X + og + 10) / og;
-						double percentageOfYChange = (-p.Y + 35) / og;
+						Canvas.SetTop(bezierHandle2, p.Y);
+						Canvas.SetLeft(bezierHandle2, p.X);
+						bezierHandle2.UpdateLayout();
+						double defaultX = 40;
+						double percentageOfXChange = (-p.X + defaultX + 10) / defaultX;
+						double percentageOfYChange = (-p.Y + 35) / defaultX;
 						sampleBezier.Point2 = new Point(p.X - 10, p.Y - 35);
 						hmgr.ChangeHairCurviness2(cbPicture.SelectedIndex,SelectedAreaHair,selectedContourNo, new Point(percentageOfXChange, percentageOfYChange));
-						BezierCabvas.UpdateLayout();
+						BezierCanvas.UpdateLayout();
 					}
-					else if (bzxtrl3Over)
+					else if (bezierHandle3Over)
 					{
-						Canvas.SetTop(bzxtrl3, p.Y);
-						Canvas.SetLeft(bzxtrl3, p.X);
-						bzxtrl2.UpdateLayout();
-						double og = 50;
-						double percentageOfXChange = (-p.X + og + 10) / og;
-						double percentageOfYChange = (-p.Y + 35) / og;
+						Canvas.SetTop(bezierHandle3, p.Y);
+						Canvas.SetLeft(bezierHandle3, p.X);
+						bezierHandle2.UpdateLayout();
+						double defaultX = 50;
+						double percentageOfXChange = (-p.X + defaultX + 10) / defaultX;
+						double percentageOfYChange = (-p.Y + 35) / defaultX;
 						sampleBezier.Point3 = new Point(p.X - 10, p.Y - 35);
 						hmgr.ChangeHairCurviness3(cbPicture.SelectedIndex, SelectedAreaHair, selectedContourNo, new Point(percentageOfXChange, percentageOfYChange));
-						BezierCabvas.UpdateLayout();
+						BezierCanvas.UpdateLayout();
 					}
 				}
 			}
@@ -390,9 +390,9 @@ namespace WpfHairStudio
 			{
 				// Releasing the button ends any handle drag. Within one drag, only the first
 				// flagged handle moves, in the order 1, 2, 3.
-				bzxtrl1Over = false;
-				bzxtrl2Over = false;
-				bzxtrl3Over = false;
+				bezierHandle1Over = false;
+				bezierHandle2Over = false;
+				bezierHandle3Over = false;
 			}
 			
 		}
@@ -464,7 +464,7 @@ namespace WpfHairStudio
 					patientsName = tbPatientName.Text;
 					baldness = tbBaldness.Text;
 				}));
-				ImageControl[] cntrl = new ImageControl[] { Side, Top, Bottom };
+				ImageControl[] cntrl = new ImageControl[] { Side, Top, Back };
 				string[] Originals = new string[cntrl.Length];
 				string[] processed = new string[cntrl.Length];
 				string HairMapImg="";
@@ -478,7 +478,7 @@ namespace WpfHairStudio
 				// ImagesName must have at most three entries, matching cntrl.
 				for (int i = 0; i < HairAreaManager.ImagesName.Length; i++)
 				{
-					Originals[i] = document.PatientsDirectoryHairSTudio + "\\Original "+ HairAreaManager.ImagesName[i]+".png";
+					Originals[i] = document.PatientsDirectoryHairStudio + "\\Original "+ HairAreaManager.ImagesName[i]+".png";
 					if (cntrl[i].originalFilename != null)
 					{
 						try
@@ -497,7 +497,7 @@ namespace WpfHairStudio
 					{
 						try
 						{
-							processed[i] = document.PatientsDirectoryHairSTudio + "\\Processed " + HairAreaManager.ImagesName[i] + timeNow + ".png";
+							processed[i] = document.PatientsDirectoryHairStudio + "\\Processed " + HairAreaManager.ImagesName[i] + timeNow + ".png";
 							HairTransplantMainControl.SaveControlAsPng(cntrl[i].cbSimulate, processed[i]);
 						}
 						catch (Exception ee)
@@ -510,7 +510,7 @@ namespace WpfHairStudio
 				int TotalFU = 0;
 				this.Dispatcher.Invoke(new Action(() =>
 				{
-					HairMapImg = document.PatientsDirectoryHairSTudio + "\\HairMap" + timeNow + ".png";
+					HairMapImg = document.PatientsDirectoryHairStudio + "\\HairMap" + timeNow + ".png";
 					HairTransplantMainControl.SaveControlAsPng(HairMap, HairMapImg);
 
 					for (int i = 0; i < FUHairSliders.Length; i++)
@@ -538,7 +538,7 @@ namespace WpfHairStudio
 						TotalFU
 					);
 				currentReportName = "Report with "+HairAreaManager.styleNames[HairAreaManager.CurrentStyleIndex] + " " + timeNow + ".pdf";
-				if (document.SavePdf(document.PatientsDirectoryHairSTudio + "\\" + currentReportName))
+				if (document.SavePdf(document.PatientsDirectoryHairStudio + "\\" + currentReportName))
 					this.document = document;
 			}
 			catch (Exception ee)
@@ -582,10 +582,10 @@ namespace WpfHairStudio
 				{
 					
 					generateDoc();
-					this.Dispatcher.Invoke(() => document.PrintFile(document.PatientsDirectoryHairSTudio, currentReportName));
+					this.Dispatcher.Invoke(() => document.PrintFile(document.PatientsDirectoryHairStudio, currentReportName));
 				}).Start();
 			else
-				document.PrintFile(document.PatientsDirectoryHairSTudio, currentReportName);
+				document.PrintFile(document.PatientsDirectoryHairStudio, currentReportName);
 
 		}
 		private void tbColorFromImage_Checked(object sender, RoutedEventArgs e)
@@ -596,14 +596,14 @@ namespace WpfHairStudio
 		{
 			Mouse.OverrideCursor = Cursors.Arrow;
 		}
-		private void bzxtrl3_MouseMove(object sender, MouseEventArgs e)
+		private void bezierHandle3_MouseMove(object sender, MouseEventArgs e)
 		{
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
-				bzxtrl3Over = true;
+				bezierHandle3Over = true;
 			}
 		}
-		bool bzxtrl3Over = false;
+		bool bezierHandle3Over = false;
 		int selectedContourNo = -1;
 		private void Reset_Click(object sender, RoutedEventArgs e)
 		{
@@ -628,19 +628,19 @@ namespace WpfHairStudio
 			Point p1 = h.besierCurveDrawing.Point1 + vectorMove;
 			Point p2 = h.besierCurveDrawing.Point2 + vectorMove;
 			Point p3 = h.besierCurveDrawing.Point3 + vectorMove;
-			Canvas.SetTop(bzxtrl1, p1.Y);
-			Canvas.SetLeft(bzxtrl1, p1.X);
+			Canvas.SetTop(bezierHandle1, p1.Y);
+			Canvas.SetLeft(bezierHandle1, p1.X);
 			sampleBezier.Point1 = h.besierCurveDrawing.Point1;
 
-			Canvas.SetTop(bzxtrl2, p2.Y);
-			Canvas.SetLeft(bzxtrl2, p2.X);
+			Canvas.SetTop(bezierHandle2, p2.Y);
+			Canvas.SetLeft(bezierHandle2, p2.X);
 			sampleBezier.Point2 = h.besierCurveDrawing.Point2;
 
 
-			Canvas.SetTop(bzxtrl3, p3.Y);
-			Canvas.SetLeft(bzxtrl3, p3.X);
+			Canvas.SetTop(bezierHandle3, p3.Y);
+			Canvas.SetLeft(bezierHandle3, p3.X);
 			sampleBezier.Point3 = h.besierCurveDrawing.Point3;
-			BezierCabvas.UpdateLayout();
+			BezierCanvas.UpdateLayout();
 			hairPath.UpdateLayout();
 		}
 		private void cbPicture_SelectionChanged(object sender, SelectionChangedEventArgs e)

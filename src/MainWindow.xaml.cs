@@ -26,7 +26,7 @@ namespace WpfHairStudio
         {
             if (initialised) return;
             initialised = true;
-            mainControl.hairMangerInitialise();
+            mainControl.hairManagerInitialise();
         }
 
         private void requestKey_Click(object sender, RoutedEventArgs e)

@@ -215,8 +215,8 @@ namespace WpfHairStudio
                         }
                         else
                         {
-                            HairTransplantMainControl.Current.Bottom.HairDrawings.Children.Add(plgn);
-                            HairTransplantMainControl.Current.Bottom.HairDrawings.Children.Add(fordirecMarker);
+                            HairTransplantMainControl.Current.Back.HairDrawings.Children.Add(plgn);
+                            HairTransplantMainControl.Current.Back.HairDrawings.Children.Add(fordirecMarker);
                         }
 
                         plygns[picNo].Add(plgn);
@@ -250,12 +250,12 @@ namespace WpfHairStudio
                 else if (picNo == 0)
                     HairTransplantMainControl.Current.Side.HairDrawings.Children.Add(plgn);
                 else
-                    HairTransplantMainControl.Current.Bottom.HairDrawings.Children.Add(plgn);
+                    HairTransplantMainControl.Current.Back.HairDrawings.Children.Add(plgn);
                 plygns[picNo].Add(plgn);
             }
             HairTransplantMainControl.Current.Top.HairDrawings.UpdateLayout();
             HairTransplantMainControl.Current.Side.HairDrawings.UpdateLayout();
-            HairTransplantMainControl.Current.Bottom.HairDrawings.UpdateLayout();
+            HairTransplantMainControl.Current.Back.HairDrawings.UpdateLayout();
         }
 
         /// <summary>
