@@ -25,7 +25,7 @@ namespace WpfHairStudio
 
         //Different for different report
         List<Rect> pagesAreaToPrintOn;
-        public PdfDocument PDFDoc;
+        public PdfDocument TemplatePdf;
 
         List<List<DocumentParameter>> OrderedListParameters;
         /// <summary>
@@ -75,7 +75,7 @@ namespace WpfHairStudio
 
             // Opened in Import mode, so its pages can only be copied into a new document.
             // FinaliseDocument does this for every output.
-            PDFDoc = PdfReader.Open(path, PdfDocumentOpenMode.Import);
+            TemplatePdf = PdfReader.Open(path, PdfDocumentOpenMode.Import);
 
             // The first line of Bounds.txt is skipped. Line i describes template page i-1 as
             // "x,y,w,h" percentages of the page size. Example: on a 600 pt wide page, x = 10 gives
@@ -101,7 +101,7 @@ namespace WpfHairStudio
                         splitdata[j] = double.Parse(splits[j].Trim());
                     }
 
-                    var p = PDFDoc.Pages[i - 1];
+                    var p = TemplatePdf.Pages[i - 1];
                     pagesAreaToPrintOn.Add(new Rect(splitdata[0] * p.Width / 100.0,
                                                splitdata[1] * p.Height / 100.0,
                                                splitdata[2] * p.Width / 100.0,
@@ -114,9 +114,9 @@ namespace WpfHairStudio
 
                 pagesAreaToPrintOn = new List<Rect>();
 
-                for (int i = 0; i < PDFDoc.Pages.Count; i++)
+                for (int i = 0; i < TemplatePdf.Pages.Count; i++)
                 {
-                    var p = PDFDoc.Pages[i];
+                    var p = TemplatePdf.Pages[i];
 
                     pagesAreaToPrintOn.Add(new Rect(0, 0,
                                               p.Width,
@@ -167,13 +167,13 @@ namespace WpfHairStudio
         /// </summary>
         public void PrintFile(string PatientDirectory, string printReportName)
         {
-            string tempR = PatientDirectory + "\\" + printReportName + ".pdf";
+            string reportPath = PatientDirectory + "\\" + printReportName + ".pdf";
 
-            if (!this.SavePdf(tempR))
+            if (!this.SavePdf(reportPath))
                 return;
 
 
-            var data = File.ReadAllBytes(tempR);
+            var data = File.ReadAllBytes(reportPath);
 
             // create the print dialog box
             PrintDialog pd = new PrintDialog();
@@ -218,12 +218,12 @@ namespace WpfHairStudio
 
                     // The bytes are written unchanged, so the printer must accept PDF data
                     // directly for the output to be correct.
-                    using (PrintSystemJobInfo xpsPrintJob = queue.AddJob(printReportName))
+                    using (PrintSystemJobInfo printJob = queue.AddJob(printReportName))
                     {
-                        using (Stream xpsPrintJobStream = xpsPrintJob.JobStream)
+                        using (Stream printJobStream = printJob.JobStream)
                         {
 
-                            xpsPrintJobStream.Write(data, 0, data.Length);
+                            printJobStream.Write(data, 0, data.Length);
                         }
                     }
 
@@ -267,7 +267,7 @@ namespace WpfHairStudio
 
             paramPatientName.DefaultValue = PatientsName;
             paramPatientName.Value = paramPatientName.DefaultValue;
-            paramPatientName.UpdateRectange(new Rect(new Point(p.X + 0.2 * pagesAreaToPrintOn[pg].Width, p.Y), eachImageSize), pg);
+            paramPatientName.UpdateRectangle(new Rect(new Point(p.X + 0.2 * pagesAreaToPrintOn[pg].Width, p.Y), eachImageSize), pg);
 
             // The date sits at 2.2/3 of the area width. The baldness grade goes 40 pt lower and 30
             // pt further left.
@@ -276,7 +276,7 @@ namespace WpfHairStudio
 
             paramDateTime.DefaultValue = DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToShortTimeString();
             paramDateTime.Value = paramDateTime.DefaultValue;
-            paramDateTime.UpdateRectange(new Rect(p, eachImageSize), pg);
+            paramDateTime.UpdateRectangle(new Rect(p, eachImageSize), pg);
 
             p.Y += 40;
             p.X -= 30;
@@ -284,7 +284,7 @@ namespace WpfHairStudio
 
             paramBaldness.DefaultValue = "Grade of Baldness: " + Baldness;
             paramBaldness.Value = paramBaldness.DefaultValue;
-            paramBaldness.UpdateRectange(new Rect(p, eachImageSize), pg);
+            paramBaldness.UpdateRectangle(new Rect(p, eachImageSize), pg);
             parameters.Add(paramBaldness);
 
 
@@ -297,13 +297,12 @@ namespace WpfHairStudio
                 DocumentParameter paramOriginalSide = new DocumentParameter(pg, "Original " + sides[i], fontFace, fontSize, true);
                 paramOriginalSide.DefaultValue = OriginalimagesPath[i];
                 paramOriginalSide.Value = OriginalimagesPath[i];
-                paramOriginalSide.UpdateRectange(new Rect(p, eachImageSize), pg);
+                paramOriginalSide.UpdateRectangle(new Rect(p, eachImageSize), pg);
 
                 p.X += eachImageSize.Width + 30;
                 parameters.Add(paramOriginalSide);
             }
 
-            pg = 0;
             p = new Point(
                 pagesAreaToPrintOn[pg].X,
                 pagesAreaToPrintOn[pg].Y + pagesAreaToPrintOn[pg].Height / 2 + eachImageSize.Height + 40 + 10);
@@ -314,21 +313,19 @@ namespace WpfHairStudio
                 DocumentParameter paramAfterSide = new DocumentParameter(pg, "After " + sides[i], fontFace, fontSize, true);
                 paramAfterSide.DefaultValue = AfterImagePath[i];
                 paramAfterSide.Value = AfterImagePath[i];
-                paramAfterSide.UpdateRectange(new Rect(p, eachImageSize), pg);
+                paramAfterSide.UpdateRectangle(new Rect(p, eachImageSize), pg);
 
 
                 p.X += eachImageSize.Width + 30;
                 parameters.Add(paramAfterSide);
             }
 
-            pg = 0;
-
             // Graft map sits in the upper right, sized width / 2.8 by height / 3.2.
             p = new Point(pagesAreaToPrintOn[pg].X + pagesAreaToPrintOn[pg].Width / 2 + 60, pagesAreaToPrintOn[pg].Y + 50);
             DocumentParameter paramHairMap = new DocumentParameter(pg, "Grafts Map", fontFace, fontSize, true);
             paramHairMap.DefaultValue = HairMapPath;
             paramHairMap.Value = HairMapPath;
-            paramHairMap.UpdateRectange(new Rect(p, new Size(pagesAreaToPrintOn[pg].Width / 2.8, pagesAreaToPrintOn[pg].Height / 3.2)), pg);
+            paramHairMap.UpdateRectangle(new Rect(p, new Size(pagesAreaToPrintOn[pg].Width / 2.8, pagesAreaToPrintOn[pg].Height / 3.2)), pg);
 
             parameters.Add(paramHairMap);
 
@@ -347,7 +344,7 @@ namespace WpfHairStudio
                 paramHairData.DefaultValue = " " + reg + ":        " + FUs[i].ToString();
                 paramHairData.Value = paramHairData.DefaultValue;
 
-                paramHairData.UpdateRectange(new Rect(p, new Size(eachImageSize.Width, 2 * fontSize)), pg);
+                paramHairData.UpdateRectangle(new Rect(p, new Size(eachImageSize.Width, 2 * fontSize)), pg);
                 // Rows are 2 * fontSize tall and advance 2.6 * fontSize + 4. With fontSize 8 that
                 // is 16 tall and 24.8 apart.
                 p.Y += 2.6 * fontSize + 4;
@@ -364,7 +361,7 @@ namespace WpfHairStudio
             paramtotal.fontSize = fontSize + 3;
 
             paramtotal.Value = paramtotal.DefaultValue;
-            paramtotal.UpdateRectange(new Rect(p, new Size(eachImageSize.Width, 2 * fontSize)), pg);
+            paramtotal.UpdateRectangle(new Rect(p, new Size(eachImageSize.Width, 2 * fontSize)), pg);
             p.Y += 2 * fontSize;
 
             parameters.Add(paramtotal);
@@ -389,9 +386,9 @@ namespace WpfHairStudio
 
             Pdf = new PdfDocument();
 
-            for (int i = 0; i < this.PDFDoc.Pages.Count; i++)
+            for (int i = 0; i < this.TemplatePdf.Pages.Count; i++)
             {
-                Pdf.AddPage(PDFDoc.Pages[i]);
+                Pdf.AddPage(TemplatePdf.Pages[i]);
             }
             if (OrderedListParameters != null)
             {
@@ -446,7 +443,7 @@ namespace WpfHairStudio
             this.isImage = isImage;
 
             Data = new ParameterSection(ParameterName);
-            // The rectangle is held as whole numbers. UpdateRectange truncates fractional points,
+            // The rectangle is held as whole numbers. UpdateRectangle truncates fractional points,
             // and values are bounded 0..10000, or 0..100 for the page.
             Data.Add(new AppParameterInt("Page No", pdfPageNumber, 0, 100));
             Data.Add(new AppParameterString("Value", "Enter default value/path", null));
@@ -462,7 +459,7 @@ namespace WpfHairStudio
         }
 
 
-        public void UpdateRectange(Rect r, int pgNo)
+        public void UpdateRectangle(Rect r, int pgNo)
         {
 
             Data.paramsInteger["X"].UpdateValue(((int)r.X).ToString(), false);
