@@ -136,9 +136,9 @@ namespace WpfHairStudio
                                 Range[1] = double.Parse(PossibleValuesSection.SelectSingleNode("Max").InnerText);
                                 // Range options format as "#.00" and list options as "0.00", so
                                 // the two can show a value below 1 differently.
-                                AppParameterDouble appParameterIntRange = new AppParameterDouble(Key, double.Parse(Default), Range[0], Range[1],"#.00");
-                                appParameterIntRange.Value = double.Parse(ParamValue.InnerText);
-                                this.Add(appParameterIntRange);
+                                AppParameterDouble appParameterDoubleRange = new AppParameterDouble(Key, double.Parse(Default), Range[0], Range[1],"#.00");
+                                appParameterDoubleRange.Value = double.Parse(ParamValue.InnerText);
+                                this.Add(appParameterDoubleRange);
                             }
                             else
                             {
@@ -148,9 +148,9 @@ namespace WpfHairStudio
                                 {
                                     numericList[k] = double.Parse(PossibleValuesSection.ChildNodes[k].InnerText);
                                 }
-                                AppParameterDouble appParameterIntCombo = new AppParameterDouble(Key, double.Parse(Default), numericList,"0.00");
-                                appParameterIntCombo.Value = double.Parse(ParamValue.InnerText);
-                                this.Add(appParameterIntCombo);
+                                AppParameterDouble appParameterDoubleCombo = new AppParameterDouble(Key, double.Parse(Default), numericList,"0.00");
+                                appParameterDoubleCombo.Value = double.Parse(ParamValue.InnerText);
+                                this.Add(appParameterDoubleCombo);
                             }
                         }
                         else
@@ -236,18 +236,18 @@ namespace WpfHairStudio
         }
         public double[] getCurrentDoubleValues()
         {
-            AppParameterDouble[] IntegerParams = paramsDouble.Values.ToArray();
-            double[] Values = new double[IntegerParams.Length];
-            for (int i = 0; i < IntegerParams.Length; i++)
-                Values[i] = IntegerParams[i].Value;
+            AppParameterDouble[] DoubleParams = paramsDouble.Values.ToArray();
+            double[] Values = new double[DoubleParams.Length];
+            for (int i = 0; i < DoubleParams.Length; i++)
+                Values[i] = DoubleParams[i].Value;
             return Values;
         }
         public string[] getCurrentStringValues()
         {
-            AppParameterString[] IntegerParams = paramsString.Values.ToArray();
-            string[] Values = new string[IntegerParams.Length];
-            for (int i = 0; i < IntegerParams.Length; i++)
-                Values[i] = IntegerParams[i].Value;
+            AppParameterString[] StringParams = paramsString.Values.ToArray();
+            string[] Values = new string[StringParams.Length];
+            for (int i = 0; i < StringParams.Length; i++)
+                Values[i] = StringParams[i].Value;
             return Values;
         }
     }
@@ -297,7 +297,7 @@ namespace WpfHairStudio
                 cultures[i] = Win32Cultures[i].Name;
             return cultures;
         }
-        static string[] GetResolutions(int AspectRatioWIdth,int AspectRatioHeight,int Multiplier,int MaxResolutionWidth,int MaxResolutionHeight)
+        static string[] GetResolutions(int AspectRatioWidth,int AspectRatioHeight,int Multiplier,int MaxResolutionWidth,int MaxResolutionHeight)
         { /* Fill Resolutions */
             List<string> Resolutions = new List<string> { };
             List<int> widths = new List<int> { };
@@ -309,7 +309,7 @@ namespace WpfHairStudio
             // width and height.
             while (width < MaxResolutionWidth && height< MaxResolutionHeight)
             {
-                width = Multiplier * AspectRatioWIdth;
+                width = Multiplier * AspectRatioWidth;
                 height = Multiplier * AspectRatioHeight;
                 widths.Add(width);
                 heights.Add(height);
@@ -336,14 +336,14 @@ namespace WpfHairStudio
                 for (var lob = 1; lob <= Noblocks; lob += Granularity)
                 {
                     if (lob < num)
-                        gpuPower.Add((double)lob / (double)num);
+                        gpuPower.Add((double)lob / num);
                 }
             }
             gpuPower.Sort();
             // 1.0 is appended after sorting so it stays last. Distinct keeps first occurrences in
             // order, so the result stays ascending.
             gpuPower.Add(1.0);
-            return gpuPower.ToArray().Distinct().ToArray();
+            return gpuPower.Distinct().ToArray();
         }
         static double[] populateFPSControl(out double[] gpuFPS)
         {
@@ -352,7 +352,6 @@ namespace WpfHairStudio
             double granularity = 0.5;
             List<double> FPS = new List<double> { };
             List<double> fpsgpu = new List<double> { };            
-            int counter = 0;
 
             // A step of 0.5 is exact in binary, so i hits 40.0 exactly and the loop runs 79 times
             // (1.0 to 40.0).
@@ -360,7 +359,6 @@ namespace WpfHairStudio
             {
                 FPS.Add(i);
                 fpsgpu.Add(i - 1);
-                counter++;
             }
             // gpuFPS gets 0 to 39 in steps of 0.5 plus a final 40, so it holds 80 entries, one
             // more than the returned FPS array.
@@ -419,7 +417,7 @@ namespace WpfHairStudio
             // Values must be appended before Configuration, because the loader reads them as child
             // 0 and child 1.
             root.AppendChild(ValuesRoot);  
-            XmlNode REMappingRoot = savingConfig.CreateElement(sectionName+".Configuration");
+            XmlNode ConfigurationRoot = savingConfig.CreateElement(sectionName+".Configuration");
             for(int i = 0; i < parameters.Length; i++)
             {
                 string Key = parameters[i].Key.Replace(' ', '_');
@@ -442,9 +440,9 @@ namespace WpfHairStudio
                         AddXMLNode(savingConfig, PossibleValues, "P"+j.ToString(), parameters[i].PossibleValues[j]);
                 }
                 p.AppendChild(PossibleValues);
-                REMappingRoot.AppendChild(p);
+                ConfigurationRoot.AppendChild(p);
             }
-            root.AppendChild(REMappingRoot);
+            root.AppendChild(ConfigurationRoot);
             return root;
         }
         /// <summary>
