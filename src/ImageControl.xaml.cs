@@ -45,9 +45,9 @@ namespace WpfHairStudio
         private List<System.Windows.Shapes.Line> lines = new List<System.Windows.Shapes.Line>();
         
         /// <summary>
-        /// Holds region name.
+        /// Holds the view's name: Side, Top or Back.
         /// </summary>
-        public string Name;
+        public string ViewName;
 
         /// <summary>
         /// Current Image index. 0=Side View, 1=Top View, and 2=Back View.
@@ -87,7 +87,7 @@ namespace WpfHairStudio
         /// <summary>
         /// Holds color which is used to mimic the color from the image on the hair sector rendering.
         /// </summary>
-        private System.Windows.Media.Color cselected;
+        private System.Windows.Media.Color selectedColor;
 
         /// <summary>
         /// Holds contour direction.
@@ -167,12 +167,12 @@ namespace WpfHairStudio
         /// THe main function to load the template image
         /// </summary>
         /// <param name="Imageindex"></param>
-        /// <param name="Name"></param>
+        /// <param name="viewName"></param>
         /// <param name="Template"></param>
-        public void loadTemplateImage(int Imageindex, string Name, string Template)
+        public void loadTemplateImage(int Imageindex, string viewName, string Template)
         {
             ImageIndex = Imageindex;
-            this.Name = Name;
+            this.ViewName = viewName;
           
              imgTemplate.Source = new BitmapImage(new Uri(Template));
             cbAreaNoManual.ItemsSource = HairAreaManager.Areanames;
@@ -186,7 +186,7 @@ namespace WpfHairStudio
         /// </summary>
         /// <param name="width"></param>
         /// <param name="height"></param>
-        public void GetSIze(out double width, out double height)
+        public void GetSize(out double width, out double height)
         {
             width = this.imgTemplate.Width;
             height = imgTemplate.Height;
@@ -275,7 +275,7 @@ namespace WpfHairStudio
             dlg.InitialDirectory = HairAreaManager.AreaData + "\\AreaData";
             if (dlg.ShowDialog() == true)
             {
-                ImageControl.WriteToBinaryFile(dlg.FileName + "." + Name, normalisedPoints);
+                ImageControl.WriteToBinaryFile(dlg.FileName + "." + ViewName, normalisedPoints);
                 this.selectedPoints.Clear();
                 this.normalisedPoints.Clear();
                 MessageBox.Show("Successfully save the file at " + dlg.FileName);
@@ -356,7 +356,7 @@ namespace WpfHairStudio
                 var height = image.PixelHeight;
                 var width = image.PixelWidth;
                 var format = image.Format;
-                var stride = (int)image.PixelWidth * ((format.BitsPerPixel + 7) / 8);
+                var stride = image.PixelWidth * ((format.BitsPerPixel + 7) / 8);
                 var pixelBuffer = new Byte[image.PixelHeight * stride];
                 image.CopyPixels(pixelBuffer, stride, 0);
                 return pixelBuffer;
@@ -403,7 +403,7 @@ namespace WpfHairStudio
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void hairCOlor_Click(object sender, RoutedEventArgs e)
+        private void hairColor_Click(object sender, RoutedEventArgs e)
         {
 
         }
@@ -417,13 +417,13 @@ namespace WpfHairStudio
         { 
             try
             {
-                ColorPickerWPF.ColorPickerWindow.ShowDialog(ref cselected,
+                ColorPickerWPF.ColorPickerWindow.ShowDialog(ref selectedColor,
                                                        ColorPickerDialogOptions.None, null); 
-                HairTransplantMainControl.Current.PickerPanel.Background = HairsSector.CreateBrush(ImageIndex,cselected);
+                HairTransplantMainControl.Current.PickerPanel.Background = HairsSector.CreateBrush(ImageIndex,selectedColor);
                 HairTransplantMainControl.Current.PickerPanel.UpdateLayout();
                 if ( HairAreaManager.hmanager != null)
-                    HairAreaManager.hmanager.ChangeHairColor(cselected);
-                HairTransplantMainControl.Current.hairPath.Stroke = HairsSector.CreateBrush(ImageIndex, cselected);
+                    HairAreaManager.hmanager.ChangeHairColor(selectedColor);
+                HairTransplantMainControl.Current.hairPath.Stroke = HairsSector.CreateBrush(ImageIndex, selectedColor);
             }
             catch(Exception ex) { }
         }
@@ -437,7 +437,7 @@ namespace WpfHairStudio
         {
             Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
             dlg.Filter = "Image files (*.png)|*.png";
-            dlg.Title = "Save " + Name + " View";
+            dlg.Title = "Save " + ViewName + " View";
             // Show save file dialog box
             if (dlg.ShowDialog() == true)
             {
@@ -521,7 +521,7 @@ namespace WpfHairStudio
 
            
             // Picker Related Function
-            if ((imgLoaded != null) && (hairCOlor.IsChecked ||  HairTransplantMainControl.Current.tbColorFromImage.IsChecked.Value == true))
+            if ((imgLoaded != null) && (hairColor.IsChecked ||  HairTransplantMainControl.Current.tbColorFromImage.IsChecked.Value == true))
             {
                 System.Windows.Point pt = Mouse.GetPosition(imgInput);
 
@@ -536,13 +536,13 @@ namespace WpfHairStudio
                         try
                         {
                             if (pt.X < imgLoaded.PixelWidth && pt.Y < imgLoaded.PixelHeight)
-                                cselected = imgLoaded.GetPixel((int)pt.X, (int)pt.Y);
+                                selectedColor = imgLoaded.GetPixel((int)pt.X, (int)pt.Y);
                         }
                         catch (Exception ex) { }
-                        hairCOlor.Background = HairsSector.CreateBrush(ImageIndex, cselected);
-                        HairTransplantMainControl.Current.PickerPanel.Background = HairsSector.CreateBrush(ImageIndex, cselected);
+                        hairColor.Background = HairsSector.CreateBrush(ImageIndex, selectedColor);
+                        HairTransplantMainControl.Current.PickerPanel.Background = HairsSector.CreateBrush(ImageIndex, selectedColor);
                         HairTransplantMainControl.Current.PickerPanel.UpdateLayout();
-                        HairTransplantMainControl.Current.hairPath.Stroke = HairsSector.CreateBrush(ImageIndex, cselected);
+                        HairTransplantMainControl.Current.hairPath.Stroke = HairsSector.CreateBrush(ImageIndex, selectedColor);
                         HairTransplantMainControl.Current.hairPath.UpdateLayout();
 
                         
@@ -559,7 +559,7 @@ namespace WpfHairStudio
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void hairCOlor_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void hairColor_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
 
         }
@@ -594,11 +594,11 @@ namespace WpfHairStudio
                     return;
                 }
                 //User selects the mouse to pick the color from the image.
-                if ((hairCOlor.IsChecked == true) || (HairTransplantMainControl.Current.tbColorFromImage.IsChecked.Value == true))
+                if ((hairColor.IsChecked == true) || (HairTransplantMainControl.Current.tbColorFromImage.IsChecked.Value == true))
                 {
                     try
                     {
-                        hairCOlor.IsChecked = false;
+                        hairColor.IsChecked = false;
                         Mouse.OverrideCursor = Cursors.Arrow;
                         if (selectContour.IsChecked)
                             Mouse.OverrideCursor = Cursors.Pen;
@@ -772,7 +772,7 @@ namespace WpfHairStudio
         private void finaliseArea_Click(object sender, RoutedEventArgs e)
         {
             Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
-            dlg.Filter = "*." + Name + "Contours|Marked Contours per Area";
+            dlg.Filter = "*." + ViewName + "Contours|Marked Contours per Area";
             if (CreateStyle.rootFolder != null && CreateStyle.rootFolder != "")
                 dlg.InitialDirectory = CreateStyle.rootFolder;
             else
@@ -793,7 +793,7 @@ namespace WpfHairStudio
                 bool isNewArea = false;
                 if (this.cbMarkPolygonStyle.IsChecked)
                 {
-                    newArea = new Area(areaname + "." + Name, areaContours);
+                    newArea = new Area(areaname + "." + ViewName, areaContours);
                     isNewArea = true;
                 }
                 if (this.cbMarkPolygon.IsChecked)
@@ -866,7 +866,7 @@ namespace WpfHairStudio
                 string extension = System.IO.Path.GetExtension(filename);
                 if ( extension == null || extension == "")
                 {
-                    filename = filename + "." + Name + "Contours";
+                    filename = filename + "." + ViewName + "Contours";
                 }
                 newArea.SaveCompleteToBinaryFormat(filename);
                 System.Windows.MessageBox.Show("Successfully saved the file at " + filename);
@@ -1011,7 +1011,7 @@ namespace WpfHairStudio
                     currentMarkedContour.generateHairs(len, sign);
                     this.Dispatcher.Invoke(() => tbStatus.Text = "Rendering hairs...");
                     HairAreaManager.hmanager.hairsSectors[HairAreaManager.CurrentStyleIndex][ImageIndex][carea].RegenerateContourHairs(HairAreaManager.HairStylesProfile[HairAreaManager.CurrentStyleIndex][ImageIndex][carea], w, h, true);
-                    HairAreaManager.hmanager.ChangeHairColor(cselected);
+                    HairAreaManager.hmanager.ChangeHairColor(selectedColor);
 
                     this.Dispatcher.Invoke(() => tbStatus.Text = "Generation completed");
                 }
@@ -1084,7 +1084,7 @@ namespace WpfHairStudio
             this.zoomBorder.child_MouseWheel(1.0, false, true);
         }
 
-        private void btNegativeVertial_Click(object sender, RoutedEventArgs e)
+        private void btNegativeVertical_Click(object sender, RoutedEventArgs e)
         {
             this.zoomBorder.child_MouseWheel(-1.0, false, true);
         }
@@ -1130,7 +1130,7 @@ namespace WpfHairStudio
         /// <summary>
         /// Save image configuration. 
         /// </summary>
-        public void SaveConfigration()
+        public void SaveConfiguration()
         {
             try
             {
@@ -1209,8 +1209,7 @@ namespace WpfHairStudio
         /// <param name="value"></param>
         public void ApplyTransform(string command, params double[] value)
         {
-            TransformGroup newOne = new TransformGroup();
-            newOne = imageTransform;
+            TransformGroup newOne = imageTransform;
             if (command.ToUpper().Contains("RO"))
                 newOne.Children.Add(new RotateTransform(value[0], value[1], value[2]));
             else if (command.ToUpper().Contains("TRA"))
@@ -1233,8 +1232,8 @@ namespace WpfHairStudio
         /// <param name="e"></param>
         private void cmAlignreset_Click(object sender, RoutedEventArgs e)
         {
-            cbScaleH.SelectedIndex = (int)scale1Index;
-            cbScaleV.SelectedIndex = (int)scale1Index;
+            cbScaleH.SelectedIndex = scale1Index;
+            cbScaleV.SelectedIndex = scale1Index;
             ClearTransformSteps();
             cbClockwiseRot.Items.Clear();
             cbAClockwiseRot.Items.Clear();
@@ -1262,7 +1261,7 @@ namespace WpfHairStudio
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void rt0_Click(object sender, RoutedEventArgs e)
+        private void rt90_Click(object sender, RoutedEventArgs e)
         {
             ApplyTransform("Rotate", 90.0, cbSimulate.Width / 2.0, cbSimulate.Height / 2.0);
         }
@@ -1294,7 +1293,7 @@ namespace WpfHairStudio
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void rtA0_Click(object sender, RoutedEventArgs e)
+        private void rtA90_Click(object sender, RoutedEventArgs e)
         {
             ApplyTransform("Rotate", -90.0, cbSimulate.Width / 2.0, cbSimulate.Height / 2.0);
         }
