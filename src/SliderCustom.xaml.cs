@@ -18,7 +18,7 @@ namespace WpfHairStudio
         /// One list per head view, indexed by picNo; DrawContours keeps every polygon and marker it
         /// adds to a canvas here.
         /// </summary>
-        private List<Polygon>[] plygns = new List<Polygon>[HairAreaManager.ImagesName.Length];
+        private List<Polygon>[] polygons = new List<Polygon>[HairAreaManager.ImagesName.Length];
         private List<Ellipse>[] directionsMarker= new List<Ellipse>[HairAreaManager.ImagesName.Length];
         public int sliderIndex;
         private Action<int, string, RoutedPropertyChangedEventArgs<double>> onSliderValueChanged;
@@ -33,13 +33,13 @@ namespace WpfHairStudio
         /// sSlider_ValueChanged reads it without a null check.
         /// </summary>
         HairAreaManager.FUInput fu = null;
-        public void setParameter(int Sliderindex, string Name, HairAreaManager.FUInput fu,
+        public void setParameter(int sliderIndex, string Name, HairAreaManager.FUInput fu,
             Action<int, string, RoutedPropertyChangedEventArgs<double>> onSliderValueChanged)
         {
             // fu and the callback are assigned before the value is reset, so a ValueChanged raised
             // by setting 0 already has both.
             this.fu = fu;
-            this.sliderIndex = Sliderindex;
+            this.sliderIndex = sliderIndex;
             this.tbLabel.Text = "Area " + Name;
             this.sSlider.Minimum = 0;
             this.sSlider.Maximum = fu.FD;
@@ -178,9 +178,9 @@ namespace WpfHairStudio
         /// </summary>
         private void DrawContours(int picNo = 1)
         {
-            // picNo 1 is the top view, 0 the side view, and any other value the bottom view.
+            // picNo 1 is the top view, 0 the side view, and any other value the back view.
             if (HairAreaManager.regions == null) return;
-            if (plygns[picNo] == null) plygns[picNo] = new List<Polygon>();
+            if (polygons[picNo] == null) polygons[picNo] = new List<Polygon>();
             if (directionsMarker[picNo] == null) directionsMarker[picNo] = new List<Ellipse>();
             // Any exception ends drawing silently. Shapes already added stay on the canvas and in
             // the lists.
@@ -191,35 +191,35 @@ namespace WpfHairStudio
                 {
                     for (int j = 0; j < HairAreaManager.regions[picNo][i].Count; j++)
                     {
-                        Polygon plgn = DrawContour(HairAreaManager.regions[picNo][i][j].getContourGeometryForImage(HairAreaManager.ctrl[picNo].RenderSize));
+                        Polygon outline = DrawContour(HairAreaManager.regions[picNo][i][j].getContourGeometryForImage(HairAreaManager.ctrl[picNo].RenderSize));
 
 
-                        Ellipse fordirecMarker = new Ellipse();
+                        Ellipse marker = new Ellipse();
                         // Direction is scaled by the view size, e.g. X 0.25 on a width of 400 puts
                         // the marker's left edge at 100.
-                        Canvas.SetLeft(fordirecMarker, HairAreaManager.regions[picNo][i][j].Direction.X * HairAreaManager.ctrl[picNo].RenderSize.Width);
-                        Canvas.SetTop(fordirecMarker, HairAreaManager.regions[picNo][i][j].Direction.Y * HairAreaManager.ctrl[picNo].RenderSize.Height);
-                        fordirecMarker.Width = 5;
-                        fordirecMarker.Height = 5;
-                        fordirecMarker.Fill = Brushes.Red;
-                        directionsMarker[picNo].Add(fordirecMarker);
+                        Canvas.SetLeft(marker, HairAreaManager.regions[picNo][i][j].Direction.X * HairAreaManager.ctrl[picNo].RenderSize.Width);
+                        Canvas.SetTop(marker, HairAreaManager.regions[picNo][i][j].Direction.Y * HairAreaManager.ctrl[picNo].RenderSize.Height);
+                        marker.Width = 5;
+                        marker.Height = 5;
+                        marker.Fill = Brushes.Red;
+                        directionsMarker[picNo].Add(marker);
                         if (picNo == 1)
                         {
-                            HairTransplantMainControl.Current.Top.HairDrawings.Children.Add(plgn);
-                            HairTransplantMainControl.Current.Top.HairDrawings.Children.Add(fordirecMarker);
+                            HairTransplantMainControl.Current.Top.HairDrawings.Children.Add(outline);
+                            HairTransplantMainControl.Current.Top.HairDrawings.Children.Add(marker);
                         }
                         else if (picNo == 0 )
                         {
-                            HairTransplantMainControl.Current.Side.HairDrawings.Children.Add(plgn);
-                            HairTransplantMainControl.Current.Side.HairDrawings.Children.Add(fordirecMarker);
+                            HairTransplantMainControl.Current.Side.HairDrawings.Children.Add(outline);
+                            HairTransplantMainControl.Current.Side.HairDrawings.Children.Add(marker);
                         }
                         else
                         {
-                            HairTransplantMainControl.Current.Back.HairDrawings.Children.Add(plgn);
-                            HairTransplantMainControl.Current.Back.HairDrawings.Children.Add(fordirecMarker);
+                            HairTransplantMainControl.Current.Back.HairDrawings.Children.Add(outline);
+                            HairTransplantMainControl.Current.Back.HairDrawings.Children.Add(marker);
                         }
 
-                        plygns[picNo].Add(plgn);
+                        polygons[picNo].Add(outline);
                     }
                 }
             }catch(Exception)
@@ -236,22 +236,22 @@ namespace WpfHairStudio
         private void DrawContoursOfArea(int picNo = 1)
         {
             if (HairAreaManager.regions == null) return;
-            if (plygns[picNo] == null) plygns[picNo] = new List<Polygon>();
+            if (polygons[picNo] == null) polygons[picNo] = new List<Polygon>();
             int i = this.sliderIndex;
 
             // The first index is always 0 here. Only the outline is drawn, with no direction
             // marker.
             if (HairTransplantMainControl.Current.hmgr.hairsSectors[0][picNo][i] != null)
             {
-                Polygon plgn = DrawContour(HairTransplantMainControl.Current.hmgr.hairsSectors[0][picNo][i].area);
+                Polygon outline = DrawContour(HairTransplantMainControl.Current.hmgr.hairsSectors[0][picNo][i].area);
 
                 if (picNo == 1)
-                    HairTransplantMainControl.Current.Top.HairDrawings.Children.Add(plgn);
+                    HairTransplantMainControl.Current.Top.HairDrawings.Children.Add(outline);
                 else if (picNo == 0)
-                    HairTransplantMainControl.Current.Side.HairDrawings.Children.Add(plgn);
+                    HairTransplantMainControl.Current.Side.HairDrawings.Children.Add(outline);
                 else
-                    HairTransplantMainControl.Current.Back.HairDrawings.Children.Add(plgn);
-                plygns[picNo].Add(plgn);
+                    HairTransplantMainControl.Current.Back.HairDrawings.Children.Add(outline);
+                polygons[picNo].Add(outline);
             }
             HairTransplantMainControl.Current.Top.HairDrawings.UpdateLayout();
             HairTransplantMainControl.Current.Side.HairDrawings.UpdateLayout();
@@ -265,12 +265,12 @@ namespace WpfHairStudio
         /// <returns></returns>
         private Polygon DrawContour(List<Point> polygon)
         {
-            Polygon plgn = new Polygon();
-            plgn.Points = new PointCollection(polygon);
+            Polygon outline = new Polygon();
+            outline.Points = new PointCollection(polygon);
             // Next(255) returns 0 to 254, so no channel reaches 255.
-            plgn.Stroke = new SolidColorBrush(Color.FromRgb((byte)rnd.Next(255), (byte)rnd.Next(255), (byte)rnd.Next(255)));
-            plgn.StrokeThickness = 2;
-            return plgn;
+            outline.Stroke = new SolidColorBrush(Color.FromRgb((byte)rnd.Next(255), (byte)rnd.Next(255), (byte)rnd.Next(255)));
+            outline.StrokeThickness = 2;
+            return outline;
         }
         
         
