@@ -9,7 +9,7 @@ namespace WpfHairStudio
     public partial class SplashScreen : Window
     {
         private int count = 0;
-        double v = 0;
+        double steppedValue = 0;
         public SplashScreen()
         {
             InitializeComponent();
@@ -35,26 +35,26 @@ namespace WpfHairStudio
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
-                this.tbprogress.IsIndeterminate = v;
+                this.progressBar.IsIndeterminate = v;
             }));
         }
         public void setProgressBar(double value)
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
-                this.tbprogress.IsIndeterminate = false;
+                this.progressBar.IsIndeterminate = false;
                 if(value<1)
                 {
-                    this.tbprogress.Value = value;
-                    v = 0;
+                    this.progressBar.Value = value;
+                    steppedValue = 0;
                 }
                 else
                 {
                     // Any value of 1 or more only advances the bar by 2: it shows 0, 2, …, 100,
-                    // then v becomes 102 and wraps to 0.
-                    this.tbprogress.Value = v;
-                    v += 2;
-                    if (v > 100) v = 0;
+                    // then steppedValue becomes 102 and wraps to 0.
+                    this.progressBar.Value = steppedValue;
+                    steppedValue += 2;
+                    if (steppedValue > 100) steppedValue = 0;
                 }
             }));
         }
