@@ -135,7 +135,7 @@ namespace WpfHairStudio
         /// On a bad parse the old value is kept. The control update still runs with the rejected
         /// text, and IndexOf then returns -1, which clears a combo selection.
         /// </summary>
-        public override void UpdateValue(string value, bool UpdateControl = true)
+        public override void UpdateValue(string value, bool updateControl = true)
         {
             int n;
             if (int.TryParse(value, out n))
@@ -148,7 +148,7 @@ namespace WpfHairStudio
             }
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                if (UpdateControl)
+                if (updateControl)
                 {
                     // A range holds Min and Max in PossibleValues but is edited through the text
                     // box.
@@ -197,10 +197,10 @@ namespace WpfHairStudio
             return Value.ToString(format);
         }
 
-        public override void UpdateValue(string Value, bool UpdateControl = true)
+        public override void UpdateValue(string value, bool updateControl = true)
         {
             double n;
-            if (double.TryParse(Value, out n))
+            if (double.TryParse(value, out n))
             {
                 this.Value = n;
             }
@@ -209,19 +209,19 @@ namespace WpfHairStudio
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                if (UpdateControl)
+                if (updateControl)
                 {
                     // Uses the combo only for more than two values, because a range parameter
                     // stores just Min and Max.
                     if (PossibleValues != null && PossibleValues.Count > 2)
                     {
                         if (cbSelection != null)
-                            cbSelection.SelectedIndex = PossibleValues.IndexOf(Value);
+                            cbSelection.SelectedIndex = PossibleValues.IndexOf(value);
                     }
                     else
                     {
                         if (tbValue != null)
-                            tbValue.Text = Value;
+                            tbValue.Text = value;
                     }
                 }
             }));
@@ -252,25 +252,25 @@ namespace WpfHairStudio
             return Value;
         }
 
-        public override void UpdateValue(string Value, bool UpdateControl = true)
+        public override void UpdateValue(string value, bool updateControl = true)
         {
-            this.Value = Value;
+            this.Value = value;
 
 
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                if (UpdateControl)
+                if (updateControl)
                 {
 
                     if (PossibleValues != null && PossibleValues.Count > 0)
                     {
                         if (cbSelection != null)
-                            cbSelection.SelectedIndex = PossibleValues.IndexOf(Value);
+                            cbSelection.SelectedIndex = PossibleValues.IndexOf(value);
                     }
                     else
                     {
                         if (tbValue != null)
-                            tbValue.Text = Value;
+                            tbValue.Text = value;
                     }
                 }
             }));
