@@ -53,13 +53,13 @@ namespace WpfHairStudio
             // file holds none of its areas.
             if(ReferenceStyleName != null)
             {
-                StyleHair toStrSave = new StyleHair()
+                StyleHair toSave = new StyleHair()
                 {
                     name = this.name,
                     ReferenceStyleName = this.ReferenceStyleName,
                     CanvasTransform = this.CanvasTransform
                 };
-                ImageControl.WriteToBinaryFile<StyleHair>(Filename, toStrSave, false);
+                ImageControl.WriteToBinaryFile<StyleHair>(Filename, toSave, false);
                 MessageBox.Show("Successfully saved the style to " + Filename);
             }
             else
