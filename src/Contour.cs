@@ -106,7 +106,9 @@ namespace WpfHairStudio
 
         /// <summary>
         /// Grows one hair of the given length (a fraction of the view) from each root toward the
-        /// hair-ends point, bent to the side that sign gives.
+        /// hair-ends point, bent to the side that sign gives. The control points lie along the
+        /// direction in the view's pixels, the one Hair turns them by, so a hair keeps its shape
+        /// on a view that isn't square.
         /// </summary>
         public void generateHairs(double length, int sign)
         {
@@ -119,9 +121,12 @@ namespace WpfHairStudio
                 if (unit.Length > 0) unit.Normalize();
                 Point tip = root + unit * length;
                 double L = (tip - root).Length;
-                Vector side = new Vector(-unit.Y, unit.X) * (sign * bend * L);
+                Vector pixelDirection = new Vector(d.X * width, d.Y * height);
+                Vector axis = pixelDirection;
+                if (axis.Length > 0) axis.Normalize();
+                Vector side = new Vector(-axis.Y, axis.X) * (sign * bend * L);
                 Hair hair = new Hair();
-                hair.SetPosition(root, root + unit * 0.25 * L + side, root + unit * 0.75 * L + side, tip, new Vector(d.X * width, d.Y * height));
+                hair.SetPosition(root, root + axis * 0.25 * L + side, root + axis * 0.75 * L + side, tip, pixelDirection);
                 grown.Add(hair);
             }
             hairs = grown;
